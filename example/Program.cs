@@ -1,0 +1,107 @@
+// The example host: does what the CAD host does for the plug-in, and no more. It opens the
+// drawing named on the command line, loads the plug-in, then runs the commands typed on stdin and
+// prints what each one changed in the drawing.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Multicad;
+using Multicad.DatabaseServices;
+using Multicad.Runtime;
+using Multicad.Symbols.Tables;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        Console.OutputEncoding = new UTF8Encoding(false);
+        if (args.Length > 0) McDocumentsManager.OpenDocument(args[0], true);
+        Assembly plugin = typeof(ReinforcementsNet.Initializer).Assembly;
+        foreach (Type type in plugin.GetTypes().Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract))
+            ((IExtensionApplication)Activator.CreateInstance(type)).Initialize();
+
+        var commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
+        foreach (Type type in plugin.GetTypes())
+            foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance))
+                foreach (CommandMethodAttribute attribute in method.GetCustomAttributes(typeof(CommandMethodAttribute), false))
+                    commands[attribute.Name] = method;
+
+        Console.WriteLine("Команды: " + string.Join(", ", commands.Keys.OrderBy(k => k)));
+        PrintObjects("Чертёж", Snapshot(), new Dictionary<McObjectId, string>());
+        string line;
+        while ((line = Prompt()) != null)
+        {
+            string name = line.Trim();
+            if (name == "") continue;
+            MethodInfo command;
+            if (!commands.TryGetValue(name, out command))
+            {
+                Console.WriteLine("Неизвестная команда: \"" + name + "\"");
+                continue;
+            }
+            var before = Snapshot();
+            try
+            {
+                command.Invoke(command.IsStatic ? null : Activator.CreateInstance(command.DeclaringType), null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Console.WriteLine("Ошибка в команде " + name + ": " + e.InnerException.Message);
+            }
+            PrintObjects("Изменения в чертеже", Snapshot(), before);
+        }
+        return 0;
+    }
+
+    static string Prompt()
+    {
+        Console.Write("Команда: ");
+        string line = Console.ReadLine();
+        Console.WriteLine(line ?? "");
+        return line;
+    }
+
+    static Dictionary<McObjectId, string> Snapshot()
+    {
+        var result = new Dictionary<McObjectId, string>();
+        McDocument doc = McDocumentsManager.GetActiveDoc();
+        if (doc != null)
+            foreach (McObject obj in doc.GetObjects()) result[obj.ID] = Describe(obj);
+        return result;
+    }
+
+    static void PrintObjects(string title, Dictionary<McObjectId, string> now, Dictionary<McObjectId, string> before)
+    {
+        var changed = now.Where(p => { string old; return !before.TryGetValue(p.Key, out old) || old != p.Value; }).ToList();
+        if (changed.Count == 0) return;
+        Console.WriteLine(title + ":");
+        foreach (var pair in changed)
+            Console.WriteLine((before.ContainsKey(pair.Key) ? "  изменён " : "  ") + pair.Value);
+    }
+
+    /// <summary>An object as a line of its properties and geometry; a table as its rows of cell values.</summary>
+    static string Describe(McObject obj)
+    {
+        McDbEntity db = obj.Cast<McDbEntity>();
+        var text = new StringBuilder("#" + obj.ID + " " + obj.GetType().Name);
+        foreach (string name in db.ObjectProperties.GetNames())
+            text.Append("; " + name + "=" + Format(db.ObjectProperties[name]));
+        foreach (string name in db.Data.GetNames().Where(n => n != "Rows"))
+            text.Append("; " + name + "=" + Format(db.Data[name]));
+        McTable table = obj as McTable;
+        if (table != null)
+            foreach (McTable.Row row in table.Rows.Where(r => r.Height > 0))
+                text.Append("\n    | " + string.Join(" | ", row.Cells.Select(c => c.Value)) + " |");
+        return text.ToString();
+    }
+
+    static string Format(object value)
+    {
+        var list = value as System.Collections.IEnumerable;
+        if (list != null && !(value is string))
+            return "[" + string.Join(" ", list.Cast<object>().Select(Format)) + "]";
+        return Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
+}
