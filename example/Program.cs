@@ -29,7 +29,12 @@ static class Program
                     commands[attribute.Name] = method;
 
         Console.WriteLine("Команды: " + string.Join(", ", commands.Keys.OrderBy(k => k)));
-        PrintObjects("Чертёж", Snapshot(), new Dictionary<McObjectId, string>());
+        McDocument drawing = McDocumentsManager.GetActiveDoc();
+        if (drawing != null)
+        {
+            Console.WriteLine("Чертёж " + drawing.FileName + ":");
+            foreach (McObject obj in drawing.GetObjects()) Console.WriteLine("  " + Summary(obj));
+        }
         string line;
         while ((line = Prompt()) != null)
         {
@@ -79,6 +84,18 @@ static class Program
         Console.WriteLine(title + ":");
         foreach (var pair in changed)
             Console.WriteLine((before.ContainsKey(pair.Key) ? "  изменён " : "  ") + pair.Value);
+    }
+
+    /// <summary>An object's id and type with its element type, name, levels, origin and axis names.</summary>
+    static string Summary(McObject obj)
+    {
+        McDbEntity db = obj.Cast<McDbEntity>();
+        var text = new StringBuilder("#" + obj.ID + " " + obj.GetType().Name);
+        foreach (string name in new[] { "strTheType", "rfName", "rfPosition", "strLevel", "Origin point X:", "Origin point Y:" })
+            if (db.ObjectProperties[name] != null) text.Append("; " + name + "=" + Format(db.ObjectProperties[name]));
+        foreach (string name in new[] { "Markers", "Start", "End" })
+            if (db.Data[name] != null) text.Append("; " + name + "=" + Format(db.Data[name]));
+        return text.ToString();
     }
 
     /// <summary>An object as a line of its properties and geometry; a table as its rows of cell values.</summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Multicad;
 using Multicad.DatabaseServices;
-using Multicad.DatabaseServices.StandardObjects;
 using Multicad.Geometry;
 
 namespace Reinforcements.Frame

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using Multicad.Reinforcements;
-using Multicad;
 
 namespace Reinforcements.Frame
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
 using Multicad.Geometry;
-using Multicad.DatabaseServices;
-using McObject = Multicad.McObject;
 using McObjectId = Multicad.McObjectId;
 
 namespace Reinforcements.Frame {

@@ -1,9 +1,6 @@
 using Multicad;
 using Multicad.DatabaseServices;
 using Multicad.Geometry;
-using MultiCAD_Plugin_Library;
-using MultiCAD_Plugin_Library.UI;
-using Multicad.Saving;
 using Multicad.Symbols;
 using Multicad.AplicationServices;
 using SysCollect = System.Collections;
@@ -13,11 +10,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Windows.Forms;
-using DynamicCommands.Interface;
-using Reinforcements.Beam;
-using Reinforcements.CompoundElement;
-using Reinforcements.Rebar;
-using Reinforcements.Schema;
 
 namespace Reinforcements.Frame
 {
@@ -193,7 +185,7 @@ namespace Reinforcements.Frame
 											// origin's distance. For example, an origin 12000 from
 											// the axis start with 6000 between columns is recorded
 											// as 6000.
-											if (vectorRelativeDirection != FrameElementConnection.RelativeDirection.Сonjunctive)
+											if (vectorRelativeDirection != FrameElementConnection.RelativeDirection.CoDirectional)
 											{
 												positionOnAxis.DistanceFromOrigin -=
 													frameInsert.DistanceBetweenColumns;

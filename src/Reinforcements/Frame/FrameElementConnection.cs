@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Multicad.Geometry;
-using Multicad.DatabaseServices;
-using Multicad;
 
 
 namespace Reinforcements.Frame

@@ -3,7 +3,6 @@ using System.Linq;
 using Multicad;
 using Multicad.DatabaseServices;
 using Multicad.Geometry;
-using Multicad.Symbols;
 using System.IO;
 using System;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Multicad.DatabaseServices;
 using Multicad.Geometry;
 using Multicad.Symbols;
-using Multicad.DatabaseServices.StandardObjects;
 using System;
 
 namespace Reinforcements.Frame {

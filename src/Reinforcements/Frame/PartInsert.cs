@@ -1,6 +1,4 @@
 using Multicad;
-using Multicad.Geometry;
-using Multicad.DatabaseServices;
 
 namespace Reinforcements.Frame
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Multicad;
-using Multicad.DatabaseServices;
-using Multicad.Geometry;
 using System.Xml;
 
 namespace Reinforcements.Frame
@@ -108,7 +105,7 @@ namespace Reinforcements.Frame
                         BeamInsert beam = (BeamInsert)connection.ChildElement;
                         // Only the console on the side facing the beam is tested: Direct uses the
                         // right console, ContrDirectional uses the left.
-                        if ((connection.Direction == FrameElementConnection.RelativeDirection.Direct && console.RightConsole) ||
+                        if ((connection.Direction == FrameElementConnection.RelativeDirection.CoDirectional && console.RightConsole) ||
                             (connection.Direction == FrameElementConnection.RelativeDirection.ContrDirectional && console.LeftConsole))
                         {
                             foreach (double consoleLevel in console.ConnectionLevels)

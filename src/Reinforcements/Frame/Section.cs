@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using Multicad;
 using Multicad.Symbols;
 using Multicad.DatabaseServices;
-using Multicad.Runtime;
 using Multicad.Geometry;
-using Multicad.Tools;
 
 namespace Reinforcements.Frame
 {
@@ -182,7 +180,7 @@ namespace Reinforcements.Frame
                                 FrameElementConnection.RelativeDirection relDirection = Geometry.VectorsRelativeDirection(objectOnAxis.FrameElement.VecDirection, axis.Direction);
                                 McObjectId objId = PlatformOperations.Copy(objectOnAxis.FrameElement.MultiObject.ID);
                                 FrameElementInsert element = new FrameElementInsert(objId);
-                                if (relDirection == FrameElementConnection.RelativeDirection.Directional)
+                                if (relDirection == FrameElementConnection.RelativeDirection.CoDirectional)
                                 {
                                     element.SetView(FrameElementInsert.View.Facade);
                                 }
@@ -235,7 +233,7 @@ namespace Reinforcements.Frame
                                         lowerJoints.Add(newPnt, column.DbLowerJoint);
                                     }
                                     // Уровни коротышей
-                                    if (relDirection == FrameElementConnection.RelativeDirection.Directional ||
+                                    if (relDirection == FrameElementConnection.RelativeDirection.CoDirectional ||
                                         relDirection == FrameElementConnection.RelativeDirection.ContrDirectional)
                                     {
                                         for (int i = 0; i < columnOnSection.FloorCount; i++)

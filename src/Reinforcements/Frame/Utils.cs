@@ -4,9 +4,7 @@ using System.Linq;
 using System.IO;
 
 using Multicad;
-using Multicad.CustomEntities;
 using Multicad.DatabaseServices;
-using Multicad.DatabaseServices.StandardObjects;
 using Multicad.Geometry;
 using Multicad.Runtime;
 using Multicad.Symbols;
