@@ -17,12 +17,27 @@ namespace Multicad.DatabaseServices
     {
         readonly List<string> names = new List<string>();
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        readonly bool typed;
+
+        /// <summary>A typed bag keeps each value in the type its property already has, as object properties do.</summary>
+        internal PropertyBag(bool typed = false) { this.typed = typed; }
 
         /// <summary>The value, or null for an unknown name.</summary>
         public object this[string name]
         {
             get { object v; return values.TryGetValue(name, out v) ? v : null; }
-            set { if (!values.ContainsKey(name)) names.Add(name); values[name] = value; }
+            set
+            {
+                object old;
+                if (!values.TryGetValue(name, out old)) names.Add(name);
+                else if (typed && old is IConvertible && value is IConvertible && old.GetType() != value.GetType())
+                {
+                    try { value = Convert.ChangeType(value, old.GetType(), CultureInfo.InvariantCulture); }
+                    catch (FormatException) { }
+                    catch (InvalidCastException) { }
+                }
+                values[name] = value;
+            }
         }
         public IEnumerable<string> GetNames() { return names.ToList(); }
         public bool Contains(string name) { return values.ContainsKey(name); }
@@ -39,7 +54,7 @@ namespace Multicad.DatabaseServices
 
     public class McPropertySource : McObject
     {
-        internal readonly PropertyBag properties = new PropertyBag();
+        internal readonly PropertyBag properties = new PropertyBag(true);
         public PropertyBag ObjectProperties { get { return properties; } }
     }
 
@@ -248,7 +263,12 @@ namespace Multicad.DatabaseServices
             }
         }
 
-        public void Save() { DrawingFile.Save(this, FileName); }
+        /// <summary>Writes the drawing to its file and says so on the command line.</summary>
+        public void Save()
+        {
+            DrawingFile.Save(this, FileName);
+            McContext.ShowNotification("Чертёж сохранён: " + FileName);
+        }
 
         public IEnumerable<McObject> GetObjects() { return Objects.ToList(); }
     }

@@ -218,7 +218,9 @@ namespace Reinforcements.Frame
       for (int i = 0; i < NumParts; ++i)
         points.Add(origin + ( dir) * i * StepParts);
 
-      Utils.CreateCombNote("ЗД1", points);
+      // A beam without parts gets no comb note: the note needs at least one point.
+      if (points.Count > 0)
+        Utils.CreateCombNote("ЗД1", points);
       
       // и размерная цепь
       points.Add(origin);
