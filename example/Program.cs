@@ -9,6 +9,8 @@ using System.Reflection;
 using System.Text;
 using Multicad;
 using Multicad.DatabaseServices;
+using Multicad.Reinforcements;
+using Multicad.Reinforcements.UI.SpecificationSettings;
 using Multicad.Runtime;
 using Multicad.Symbols.Tables;
 
@@ -40,6 +42,13 @@ static class Program
         {
             string name = line.Trim();
             if (name == "") continue;
+            if (name == "SpecificationEditor")
+            {
+                bool ok = new ReinforcementsNet.SpecificationEditor().ShowForm(null);
+                Console.WriteLine(ok ? "OK" : "Отмена");
+                PrintSettings();
+                continue;
+            }
             MethodInfo command;
             if (!commands.TryGetValue(name, out command))
             {
@@ -84,6 +93,52 @@ static class Program
         Console.WriteLine(title + ":");
         foreach (var pair in changed)
             Console.WriteLine((before.ContainsKey(pair.Key) ? "  изменён " : "  ") + pair.Value);
+    }
+
+    /// <summary>The project's settings as they now stand: item classes, element and steel specifications.</summary>
+    static void PrintSettings()
+    {
+        Project project = Manager.GetProject(false);
+        if (project == null) { Console.WriteLine("В чертеже нет проекта армирования"); return; }
+        Settings settings = project.Settings;
+        Console.WriteLine("Типы и подтипы:");
+        foreach (Item.ItemType type in Manager.ItemClasses)
+        {
+            ItemClass c = settings.GetItemClass(type);
+            if (c == null) continue;
+            Console.WriteLine("  " + type + ": " + string.Join("; ", c.Icon, c.Prefix, c.Name, c.PluralName, c.DefaultDesignation, c.DefaultName, c.DefaultNote, c.Comment)
+                + "; по умолчанию " + c.DefaultSubType);
+            foreach (string id in c.SubTypes)
+                Console.WriteLine("    " + id + ": " + string.Join("; ", c.GetSubTypeIcon(id), c.GetSubTypePrefix(id), c.GetSubTypeName(id), c.GetSubTypePluralName(id),
+                    c.GetSubTypeDefaultDesignation(id), c.GetSubTypeDefaultName(id), c.GetSubTypeDefaultNote(id), c.GetSubTypeComment(id)));
+        }
+        Console.WriteLine("Спецификация элементов:");
+        ElementsSpecificationStructure elements = settings.ElementsSpecificationStructure;
+        for (int i = 0; i < elements.SectionsCount; i++)
+        {
+            ElementsSpecificationSection section = elements.GetSection(i);
+            if (section.Erased) continue;
+            Console.WriteLine("  " + section.Order + ". " + section.Header);
+            for (int j = 0; j < section.ElementTypesCount; j++)
+            {
+                ElementTypeInfo t = section.GetElementType(j);
+                if (!t.Erased) Console.WriteLine("    " + t.Order + ". " + (t.HasType ? t.Type.ToString() : "") + " " + (t.HasSubType ? t.SubType : ""));
+            }
+        }
+        Console.WriteLine("Спецификация стали:");
+        foreach (SteelSpecificationSection.SteelSectionType type in Enum.GetValues(typeof(SteelSpecificationSection.SteelSectionType)))
+        {
+            SteelSpecificationSection section = settings.SteelSpecificationStructure.GetSection(type);
+            if (section == null) continue;
+            Console.WriteLine("  " + type);
+            for (int j = 0; j < section.SteelTypesCount; j++)
+            {
+                SteelTypeInfo t = section.GetSteelType(j);
+                if (!t.Erased)
+                    Console.WriteLine("    " + (t.HasType ? t.Type.ToString() : "") + " " + (t.HasSubType ? t.SubType : "") + " / "
+                        + (t.HasParentType ? t.ParentType.ToString() : "") + " " + (t.HasParentSubType ? t.ParentSubType : ""));
+            }
+        }
     }
 
     /// <summary>An object's id and type with its element type, name, levels, origin and axis names.</summary>

@@ -41,7 +41,10 @@ namespace Multicad
     }
 
     public class ExValue { }
+}
 
+namespace Multicad.DataServices
+{
     public class McUndoPoint { }
 
     /// <summary>A dialog that the host creates and shows.</summary>

@@ -47,9 +47,18 @@ namespace Multicad.DatabaseServices
         }
         internal static object DeepCopy(object value)
         {
+            var bag = value as PropertyBag;
+            if (bag != null)
+            {
+                var copy = new PropertyBag(bag.typed);
+                copy.CopyFrom(bag);
+                return copy;
+            }
             var list = value as List<object>;
             return list == null ? value : list.Select(DeepCopy).ToList();
         }
+
+        internal void Clear() { names.Clear(); values.Clear(); }
     }
 
     public class McPropertySource : McObject
@@ -285,6 +294,16 @@ namespace Multicad.DatabaseServices
             return new McObjectId(lastId);
         }
 
+        /// <summary>Gives the object the id it had in its file, when no other open object has it.</summary>
+        internal static void Renumber(McEntity entity, long id)
+        {
+            if (live.ContainsKey(id)) return;
+            live.Remove(entity.ID.Value);
+            entity.ID = entity.DbEntity.ID = new McObjectId(id);
+            live[id] = entity;
+            lastId = Math.Max(lastId, id);
+        }
+
         internal static McObject Find(McObjectId id)
         {
             McEntity entity;
@@ -365,6 +384,13 @@ namespace Multicad.DatabaseServices
         {
             var list = value as List<object>;
             if (list != null) return new XElement(tag, new XAttribute("t", "list"), list.Select(v => Write("i", v)));
+            var bag = value as PropertyBag;
+            if (bag != null)
+            {
+                var element = new XElement(tag, new XAttribute("t", "bag"));
+                AddBag(element, "f", bag);
+                return element;
+            }
             string type = value == null ? "null" : value is Point3d ? "point" : value is Vector3d ? "vector"
                 : value is double ? "double" : value is int ? "int" : value is bool ? "bool" : "string";
             string text = value is Point3d ? Xyz(((Point3d)value).X, ((Point3d)value).Y, ((Point3d)value).Z)
@@ -381,6 +407,12 @@ namespace Multicad.DatabaseServices
             switch ((string)element.Attribute("t") ?? "string")
             {
                 case "list": return element.Elements("i").Select(Read).ToList();
+                case "bag":
+                    {
+                        var bag = new PropertyBag();
+                        foreach (XElement field in element.Elements("f")) bag[(string)field.Attribute("name")] = Read(field);
+                        return bag;
+                    }
                 case "null": return null;
                 case "point": return Point3d.Parse(text);
                 case "vector": { Point3d p = Point3d.Parse(text); return new Vector3d(p.X, p.Y, p.Z); }
@@ -397,6 +429,8 @@ namespace Multicad.DatabaseServices
             {
                 Type type = typeof(DrawingFile).Assembly.GetType((string)element.Attribute("type"), true);
                 McEntity entity = McEntity.New(type);
+                long id;
+                if (long.TryParse((string)element.Attribute("id"), out id)) McDocumentsManager.Renumber(entity, id);
                 entity.DbEntity.Layer = (string)element.Attribute("layer");
                 foreach (XElement p in element.Elements("p")) entity.DbEntity.ObjectProperties[(string)p.Attribute("name")] = Read(p);
                 foreach (XElement d in element.Elements("d")) entity.DbEntity.Data[(string)d.Attribute("name")] = Read(d);

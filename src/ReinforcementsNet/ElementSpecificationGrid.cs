@@ -8,7 +8,7 @@ using Multicad;
 using Multicad.Reinforcements;
 using Multicad.Reinforcements.DrawingCore;
 using Multicad.Reinforcements.HostExtention;
-using Multicad.Reinforcements.Item;
+using static Multicad.Reinforcements.Item;
 using Multicad.Reinforcements.UI;
 using Multicad.Reinforcements.UI.SpecificationSettings;
 using ReinforcementsNet.Properties;

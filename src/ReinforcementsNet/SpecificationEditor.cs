@@ -13,7 +13,7 @@ using Multicad.Geometry.Extensions;
 using System.Windows.Forms;
 
 using Mapinet.GUI.Controls;        // Классы и методы для работы с мапинет
-using Multicad.Reinforcements.Manager;
+using static Multicad.Reinforcements.Manager;
 using Multicad.Reinforcements;
 
 namespace ReinforcementsNet
@@ -302,18 +302,17 @@ namespace ReinforcementsNet
         }
 
         /// <summary>
-        /// Setting a DialogResult, as the OK button does, closes a modal form with
-        /// CloseReason.None. Only that path saves the grids, and it writes XML only when the
-        /// checkbox is ticked. Closing from the title bar or by the system reloads the grids and
-        /// drops unsaved edits.
+        /// Only OK saves the grids, and it writes XML only when the checkbox is ticked. Any other
+        /// close (the title bar, Esc, the system) reloads the grids and drops unsaved edits. The
+        /// close reason does not tell OK apart: it differs between runtimes.
         /// </summary>
         private void SpecificationEditor_FormClosed(object sender, FormClosedEventArgs e)
         {
             try
             {
-                switch (e.CloseReason)
+                switch (DialogResult)
                 {
-                    case CloseReason.None:
+                    case DialogResult.OK:
                         TypesInfo.Save();
                         ElementSpecification.Save();
                         SteelSpecification.Save();

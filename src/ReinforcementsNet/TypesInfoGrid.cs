@@ -8,7 +8,7 @@ using Multicad;
 using Multicad.AplicationServices;
 using Multicad.Geometry;
 using Multicad.Reinforcements;
-using Multicad.Reinforcements.Item;
+using static Multicad.Reinforcements.Item;
 
 namespace ReinforcementsNet
 {
@@ -1127,7 +1127,6 @@ namespace ReinforcementsNet
 			}
 
 			ItemClass itemClass = getItemClass(subTypeData.ItemType);
-			itemClass.RemoveSubType(subTypeData.sSubTypeID);
 			itemClass.AddSubType(sValue);
 
 			int iIcon = itemClass.GetSubTypeIcon(subTypeData.sSubTypeID);
@@ -1142,6 +1141,8 @@ namespace ReinforcementsNet
 			string sPrefix = itemClass.GetSubTypePrefix(subTypeData.sSubTypeID);
 			itemClass.SetSubTypePrefix(sValue, sPrefix);
 
+			// The old subtype goes only after its values are copied to the new id.
+			itemClass.RemoveSubType(subTypeData.sSubTypeID);
 			subTypeData.sSubTypeID = sValue;
 		}
 
