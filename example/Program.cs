@@ -49,6 +49,11 @@ static class Program
                 PrintSettings();
                 continue;
             }
+            if (name == "DistributionDlg")
+            {
+                ShowDistribution();
+                continue;
+            }
             MethodInfo command;
             if (!commands.TryGetValue(name, out command))
             {
@@ -93,6 +98,30 @@ static class Program
         Console.WriteLine(title + ":");
         foreach (var pair in changed)
             Console.WriteLine((before.ContainsKey(pair.Key) ? "  изменён " : "  ") + pair.Value);
+    }
+
+    /// <summary>Opens the distribution dialog for the drawing's distribution and its pieces, as the module does.</summary>
+    static void ShowDistribution()
+    {
+        Project project = Manager.GetProject(false);
+        var objects = project == null ? new List<RFObject>()
+            : McDocumentsManager.GetActiveDoc().GetObjects().Select(o => project.GetRFObject(o.ID)).Where(o => o != null).ToList();
+        AssemblyDistribution distribution = objects.OfType<AssemblyDistribution>().FirstOrDefault();
+        if (distribution == null) { Console.WriteLine("В чертеже нет распределения"); return; }
+        var dialog = new ReinforcementsNet.DistributionDlg();
+        dialog.SetParameter("Reset", null);
+        dialog.SetParameter("AsmDistribID", distribution.ID);
+        dialog.SetObjects(objects.OfType<Item>().Select(i => i.ID).ToList());
+        Console.WriteLine(dialog.ShowForm(null) ? "OK" : "Отмена");
+        Console.WriteLine("Распределение #" + distribution.ID + ": отступ слева " + distribution.LeftIndent + ", справа " + distribution.RightIndent);
+        for (int i = 0; i < distribution.RangesCount; i++)
+        {
+            var view = project.GetRFObject(distribution.GetRangeViewID(i)) as View;
+            var piece = view == null ? null : view.Container as Item;
+            Console.WriteLine("  " + (i + 1) + ". " + (piece == null ? "" : piece.Position + " - " + piece.Name) + ", " + (view == null ? "" : view.Name)
+                + ": длина " + distribution.GetRangeViewLength(i) + ", количество " + distribution.GetRangeCount(i) + ", шаг " + distribution.GetRangeInterval(i)
+                + ", всего " + distribution.GetRangeLength(i) + ", отступ " + distribution.GetRangeIndent(i));
+        }
     }
 
     /// <summary>The project's settings as they now stand: item classes, element and steel specifications.</summary>

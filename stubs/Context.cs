@@ -49,7 +49,7 @@ namespace Multicad.AplicationServices
 
         public static void CallHelp(string topic, IntPtr hwnd) { Console.WriteLine("Справка: " + topic); }
 
-        /// <summary>The host's common icons: blank placeholders.</summary>
+        /// <summary>The host's common icons: placeholders that show only their number.</summary>
         public static ImageList CommonImageList
         {
             get
@@ -57,7 +57,17 @@ namespace Multicad.AplicationServices
                 if (images == null)
                 {
                     images = new ImageList { ImageSize = new Size(16, 16) };
-                    for (int i = 0; i < 600; i++) images.Images.Add(new Bitmap(16, 16));
+                    using (var font = new Font(FontFamily.GenericSansSerif, 5))
+                        for (int i = 0; i < 600; i++)
+                        {
+                            var image = new Bitmap(16, 16);
+                            using (Graphics g = Graphics.FromImage(image))
+                            {
+                                g.DrawRectangle(Pens.Gray, 0, 0, 15, 15);
+                                g.DrawString(i.ToString(), font, Brushes.Black, 0, 3);
+                            }
+                            images.Images.Add(image);
+                        }
                 }
                 return images;
             }
