@@ -20,7 +20,6 @@ namespace Multicad
         public static bool operator ==(McObjectId a, McObjectId b) { return a.Value == b.Value; }
         public static bool operator !=(McObjectId a, McObjectId b) { return a.Value != b.Value; }
         public override string ToString() { return Value.ToString(); }
-        public static McObjectId Parse(string text) { return new McObjectId(long.Parse(text.Trim())); }
     }
 
     /// <summary>Root of drawing objects. An entity and its database part are two views of one object.</summary>
@@ -81,8 +80,7 @@ namespace Multicad.Runtime
     public class CommandMethodAttribute : Attribute
     {
         public CommandMethodAttribute(string name) : this(name, CommandFlags.Modal) { }
-        public CommandMethodAttribute(string name, CommandFlags flags) { Name = name; Flags = flags; }
+        public CommandMethodAttribute(string name, CommandFlags flags) { Name = name; }
         public string Name { get; private set; }
-        public CommandFlags Flags { get; private set; }
     }
 }

@@ -40,7 +40,6 @@ namespace Multicad.DatabaseServices
             }
         }
         public IEnumerable<string> GetNames() { return names.ToList(); }
-        public bool Contains(string name) { return values.ContainsKey(name); }
         internal void CopyFrom(PropertyBag other)
         {
             foreach (string name in other.names) this[name] = DeepCopy(other.values[name]);

@@ -15,7 +15,7 @@ namespace Multicad.Symbols
 {
     public enum Axis_type { axialLinear, axialArc }
 
-    public enum Arrows { AD_NONE, AD_ARROW }
+    public enum Arrows { AD_NONE }
 
     /// <summary>An axis line with its markers (axis names).</summary>
     public class McAxisEntity : McEntity

@@ -91,16 +91,11 @@ public class DetailDrawingTests : IDisposable
         string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Frame", "B0600.dwg");
         File.Move(template, template + ".off");
         string asked = null;
-        EventHandler cancel = null;
-        cancel = (s, e) =>
+        Dialogs.WhenOpen(f => f.Text.StartsWith("Шаблон чертежа"), dialog =>
         {
-            var dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Text.StartsWith("Шаблон чертежа"));
-            if (dialog == null) return;
-            System.Windows.Forms.Application.Idle -= cancel;
             asked = dialog.Text;
             dialog.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-        };
-        System.Windows.Forms.Application.Idle += cancel;
+        });
         try
         {
             var error = Assert.Throws<Exception>(() => Commands.DetailDrawing(drawing.All, false));
@@ -110,7 +105,6 @@ public class DetailDrawingTests : IDisposable
         }
         finally
         {
-            System.Windows.Forms.Application.Idle -= cancel;
             File.Move(template + ".off", template);
         }
     }

@@ -25,6 +25,20 @@ public static class Dialogs
         return result;
     }
 
+    /// <summary>Acts once in the first open form that matches, when the code under test shows one.</summary>
+    public static void WhenOpen(Func<Form, bool> match, Action<Form> act)
+    {
+        EventHandler idle = null;
+        idle = (s, e) =>
+        {
+            var form = Application.OpenForms.Cast<Form>().FirstOrDefault(match);
+            if (form == null) return;
+            Application.Idle -= idle;
+            act(form);
+        };
+        Application.Idle += idle;
+    }
+
     /// <summary>The first control of that type inside root.</summary>
     public static T Find<T>(Control root) where T : Control
     {

@@ -27,6 +27,16 @@ public class ReportTablesTests : IDisposable
         return table.Rows.Where(r => r.Height > 0).Select(r => r.Cells.Select(c => c.Value).ToArray()).ToList();
     }
 
+    /// <summary>Unchecks types in the element types dialog when it opens, then closes it with result.</summary>
+    static void AnswerTypes(Action<CheckedListBox> uncheck, DialogResult result)
+    {
+        Dialogs.WhenOpen(f => f is ElementsForm, form =>
+        {
+            uncheck(Dialogs.Find<CheckedListBox>(form));
+            form.DialogResult = result;
+        });
+    }
+
     static string[] Row(List<string[]> rows, string position) { return rows.Single(r => r[0] == position); }
 
     [Fact]
@@ -54,17 +64,7 @@ public class ReportTablesTests : IDisposable
     [Fact]
     public void UncheckedTypesInTheDialogAreLeftOut()
     {
-        EventHandler answer = null;
-        answer = (s, e) =>
-        {
-            var form = Application.OpenForms.OfType<ElementsForm>().FirstOrDefault();
-            if (form == null) return;
-            Application.Idle -= answer;
-            var list = form.Controls.OfType<CheckedListBox>().Single();
-            list.SetItemChecked(list.Items.IndexOf("Ригели"), false);
-            form.DialogResult = DialogResult.OK;
-        };
-        Application.Idle += answer;
+        AnswerTypes(list => list.SetItemChecked(list.Items.IndexOf("Ригели"), false), DialogResult.OK);
         Drawing.Answer("*", "0,-5000,0");
         Commands.CommandListOfParts();
         var groups = PlacedRows().Where(r => r[0] == "@rfPosition").Select(r => r[2]).ToList();
@@ -75,16 +75,7 @@ public class ReportTablesTests : IDisposable
     [Fact]
     public void CancelledDialogSkipsNothing()
     {
-        EventHandler answer = null;
-        answer = (s, e) =>
-        {
-            var form = Application.OpenForms.OfType<ElementsForm>().FirstOrDefault();
-            if (form == null) return;
-            Application.Idle -= answer;
-            form.Controls.OfType<CheckedListBox>().Single().SetItemChecked(0, false);
-            form.DialogResult = DialogResult.Cancel;
-        };
-        Application.Idle += answer;
+        AnswerTypes(list => list.SetItemChecked(0, false), DialogResult.Cancel);
         Drawing.Answer("*", "0,0,0");
         Commands.CommandListOfPartsByLevel();
         Assert.Equal(5, PlacedRows().Count(r => r[0] == "@rfPosition"));
