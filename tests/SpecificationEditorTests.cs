@@ -138,6 +138,37 @@ public class SpecificationEditorTests : IDisposable
         Assert.Equal(new[] { 1, 2, 3 }, sections.Select(s => s.Order));
     }
 
+    /// <summary>Drags the row with the left button and drops it on the target row.</summary>
+    static void Drag(DataGridView grid, int row, int target)
+    {
+        var from = grid.GetCellDisplayRectangle(0, row, false);
+        var to = grid.GetCellDisplayRectangle(0, target, false);
+        foreach (var step in new[] { Tuple.Create("OnMouseDown", from), Tuple.Create("OnMouseMove", to), Tuple.Create("OnMouseUp", to) })
+            typeof(Control).GetMethod(step.Item1, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, step.Item2.X + 5, step.Item2.Y + step.Item2.Height / 2, 0) });
+    }
+
+    [Fact]
+    public void DraggingATypeIntoAnotherSectionRenumbersTheOrders()
+    {
+        Edit(editor =>
+        {
+            var grid = Page<ElementSpecificationGrid>(editor, 1);
+            Drag(grid, Dialogs.Row(grid, "TypeColumn", "PartRod"), Dialogs.Row(grid, "TypeColumn", "Grid"));
+            Assert.Equal(new[] { "Сборочные единицы", "PRODUCT", "PartRod", "Grid", "Детали", "PartMR" }, Dialogs.Column(grid, "TypeColumn"));
+            Ok(editor);
+        });
+        var structure = Settings.ElementsSpecificationStructure;
+        var assemblies = structure.GetSection(0);
+        var kept = Enumerable.Range(0, assemblies.ElementTypesCount).Select(assemblies.GetElementType).Where(t => !t.Erased).OrderBy(t => t.Order).ToList();
+        Assert.Equal(new[] { (int)Item.ItemType.Product, (int)Item.ItemType.PartRod, (int)Item.ItemType.Grid }, kept.Select(t => (int)t.Type));
+        Assert.Equal(new[] { 1, 2, 3 }, kept.Select(t => t.Order));
+        Assert.Equal("Стержень", kept[1].SubType);
+        var parts = structure.GetSection(1);
+        Assert.True(parts.GetElementType(0).Erased);
+        Assert.Equal(1, parts.GetElementType(1).Order);
+    }
+
     [Fact]
     public void SteelTabAddsCopiesSetsAndDeletesEntries()
     {
