@@ -18,6 +18,8 @@ static class Program
 {
     static int Main(string[] args)
     {
+        // The CAD host runs with visual styles on; the combo cells draw their text only then
+        System.Windows.Forms.Application.EnableVisualStyles();
         Console.OutputEncoding = new UTF8Encoding(false);
         if (args.Length > 0) McDocumentsManager.OpenDocument(args[0], true);
         Assembly plugin = typeof(ReinforcementsNet.Initializer).Assembly;

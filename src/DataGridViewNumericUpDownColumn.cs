@@ -65,7 +65,10 @@ public class DataGridViewNumericUpDownCell : DataGridViewTextBoxCell
     public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
     {
         base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
-        var control = (DataGridViewNumericUpDownEditingControl)DataGridView.EditingControl;
+        // Under Mono the base puts its own text box in place: it is left as it is, ParseFormattedValue reads it
+        var control = DataGridView.EditingControl as DataGridViewNumericUpDownEditingControl;
+        if (control == null)
+            return;
         control.Minimum = Minimum;
         control.Maximum = int.MaxValue;
         int value;

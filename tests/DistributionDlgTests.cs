@@ -93,6 +93,21 @@ public class DistributionDlgTests : IDisposable
     }
 
     [Fact]
+    public void AnAmountTypedIntoTheCellChangesTheRange()
+    {
+        Show(() =>
+        {
+            Grid.CurrentCell = Grid.Rows[1].Cells["columnAmount"];
+            Assert.True(Grid.BeginEdit(true));
+            Grid.EditingControl.Text = "3";
+            Assert.True(Grid.EndEdit());
+            Assert.Equal(430.0, Cell(1, "columnSumm"));
+            Ok();
+        });
+        Assert.Equal(3, distribution.GetRangeCount(0));
+    }
+
+    [Fact]
     public void TheLockedColumnIsRecomputedAndTheHeaderButtonsMoveTheLock()
     {
         Show(() =>

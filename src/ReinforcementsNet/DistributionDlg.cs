@@ -1038,6 +1038,13 @@ namespace ReinforcementsNet
             try
             {
                 DataGridViewRow addedRow = this.dataGridView.Rows[e.RowIndex];
+                // Mono keeps the row's lock when a cell is unlocked: lock the cells instead of the row
+                if (addedRow.ReadOnly)
+                {
+                    addedRow.ReadOnly = false;
+                    foreach (DataGridViewCell cell in addedRow.Cells)
+                        cell.ReadOnly = true;
+                }
 
                 // разрешим выбор марки в последней (пустой) строке
                 if (e.RowIndex == this.dataGridView.Rows.Count - 1)
