@@ -23,7 +23,7 @@ public class DataGridViewColumnHeaderWithButtonCell : DataGridViewColumnHeaderCe
     /// column would lose the button.
     /// </summary>
     public override object Clone() {
-        DataGridViewColumnHeaderWithButtonCell result = new DataGridViewColumnHeaderWithButtonCell();
+        DataGridViewColumnHeaderWithButtonCell result = base.Clone() as DataGridViewColumnHeaderWithButtonCell;
         if (result != null) {
 
             result.ButtonImage = this.ButtonImage;
@@ -77,18 +77,14 @@ public class DataGridViewColumnHeaderWithButtonCell : DataGridViewColumnHeaderCe
             origBtnImgRect.Height = (int)System.Math.Round((double)(origBtnImgRect.Height * newWidthRate));
         }
 
-        // Then shrink the target square to the image size so a small image is drawn at native size
-        // rather than stretched; e.g. 16 px image in 20 px square gives 16 px.
+        // Then shrink the target square to the image size in each axis so a small image is drawn at
+        // native size rather than stretched; e.g. a 16x8 image in a 20 px square gives 16x8.
         if (origBtnImgRect.Height < btnImgBounds.Height) {
-            double newHeightRate = ((double)origBtnImgRect.Height) / ((double)btnImgBounds.Height);
-            btnImgBounds.Height = (int)System.Math.Round((double)(btnImgBounds.Height * newHeightRate));
-            btnImgBounds.Width = (int)System.Math.Round((double)(btnImgBounds.Width * newHeightRate));
+            btnImgBounds.Height = origBtnImgRect.Height;
         }
 
         if (origBtnImgRect.Width < btnImgBounds.Width) {
-            double newWidthRate = ((double)origBtnImgRect.Width) / ((double)btnImgBounds.Width);
-            btnImgBounds.Width = (int)System.Math.Round((double)(btnImgBounds.Width * newWidthRate));
-            btnImgBounds.Height = (int)System.Math.Round((double)(btnImgBounds.Height * newWidthRate));
+            btnImgBounds.Width = origBtnImgRect.Width;
         }
 
         btnImgBounds.X = colHeadRect.Right - btnImgBounds.Width - borderBounds.Right;

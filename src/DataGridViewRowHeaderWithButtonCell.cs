@@ -38,9 +38,9 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
     /// <returns>объект ячейки-клона</returns>
     public override object Clone()
     {
-        // Only the image and tooltip title are carried over; the hover flag and the ToolTip
-        // instance are new for each clone.
-        DataGridViewRowHeaderWithButtonCell newHeaderCell = new DataGridViewRowHeaderWithButtonCell();
+        // The base clone copies the header's value and style; the image and tooltip title are
+        // carried over here, while the hover flag and the ToolTip instance are new for each clone.
+        DataGridViewRowHeaderWithButtonCell newHeaderCell = base.Clone() as DataGridViewRowHeaderWithButtonCell;
 
         if (newHeaderCell != null)
         {
@@ -73,13 +73,13 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
     /// <summary>
     /// Метод получения прямоугольника кнопки
     /// </summary>
+    /// <param name="bounds">прямоугольник ячейки</param>
     /// <returns>прямоугольник кнопки</returns>
-    private Rectangle GetButtonBounds()
+    private Rectangle GetButtonBounds(Rectangle bounds)
     {
         // Assumes the cell is attached to a grid and that an image is set; m_btnImg is used
         // without a null check.
-        Rectangle bounds = DataGridView.GetCellDisplayRectangle(ColumnIndex, RowIndex, false);
-        Rectangle borders = BorderWidths(DataGridView.AdvancedColumnHeadersBorderStyle);
+        Rectangle borders = BorderWidths(DataGridView.AdvancedRowHeadersBorderStyle);
 
         Rectangle buttonArea = bounds;
         buttonArea.Width -= borders.Right + borders.Left;
@@ -106,19 +106,15 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
             imgBounds.Width = (int)Math.Round(imgBounds.Width * ratio);
             imgBounds.Height = (int)Math.Round(imgBounds.Height * ratio);
         }
-        // When the image is smaller, the area is scaled by the image's own ratio; in the example
-        // above the area's height shrinks from 20 to 10, but its width stays 20.
+        // When the image is smaller, the area shrinks to the image in each axis; in the example
+        // above the area becomes 20x10.
         if (imgBounds.Height < buttonArea.Height)
         {
-            double ratio = (double)imgBounds.Height / (double)buttonArea.Height;
-            buttonArea.Height = (int)Math.Round(buttonArea.Height * ratio);
-            buttonArea.Width = (int)Math.Round(buttonArea.Width * ratio);
+            buttonArea.Height = imgBounds.Height;
         }
         if (imgBounds.Width < buttonArea.Width)
         {
-            double ratio = (double)imgBounds.Width / (double)buttonArea.Width;
-            buttonArea.Width = (int)Math.Round(buttonArea.Width * ratio);
-            buttonArea.Height = (int)Math.Round(buttonArea.Height * ratio);
+            buttonArea.Width = imgBounds.Width;
         }
 
         // Right-aligned inside the border and centred vertically within the cell.
@@ -135,7 +131,7 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
         // The base header is painted first so the image is drawn on top of it.
         base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
 
-        Rectangle btnBounds = GetButtonBounds();
+        Rectangle btnBounds = GetButtonBounds(cellBounds);
         GraphicsUnit units = GraphicsUnit.Pixel;
 
         graphics.DrawImage(m_btnImg, btnBounds, m_btnImg.GetBounds(ref units), units);
@@ -145,7 +141,8 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
     /// </summary>
     protected override void OnMouseClick(DataGridViewCellMouseEventArgs e)
     {
-        Rectangle btnBounds = GetButtonBounds();
+        // A shared row's cell has RowIndex -1, so the bounds come from the event's row.
+        Rectangle btnBounds = GetButtonBounds(DataGridView.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false));
         // The current screen pointer position is used rather than e's coordinates, so the test and
         // the bounds both use grid client coordinates.
         Point clickPoint = this.DataGridView.PointToClient(Control.MousePosition);
@@ -182,7 +179,7 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
     protected override void OnMouseMove(DataGridViewCellMouseEventArgs e)
     {
         base.OnMouseMove(e);
-        Rectangle btnBounds = GetButtonBounds();
+        Rectangle btnBounds = GetButtonBounds(DataGridView.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false));
         Point clickPoint = this.DataGridView.PointToClient(Control.MousePosition);
 
         if (btnBounds.Contains(clickPoint))

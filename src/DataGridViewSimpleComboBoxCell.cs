@@ -28,8 +28,8 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
         {
             m_combo = new DataGridViewComboBoxEditingControl();
         }
-        // The renderer exists only when visual styles were on when that first cell was built;
-        // Paint uses it only while visual styles are on.
+        // The renderer is made here when visual styles are on, else by the first Paint that finds
+        // them on; Paint uses it only while visual styles are on.
         if (m_renderer == null && Application.RenderWithVisualStyles)
         {
             m_renderer = new VisualStyleRenderer(VisualStyleElement.ComboBox.DropDownButton.Normal);
@@ -152,6 +152,11 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
                     {
                         // если включены визуальные стили - рисуем кнопку выпадающего списка
                         Rectangle button_rect = GetButtonBounds(advancedBorderStyle, cellBounds);
+                        // The first cell may have been built while visual styles were off.
+                        if (m_renderer == null)
+                        {
+                            m_renderer = new VisualStyleRenderer(VisualStyleElement.ComboBox.DropDownButton.Normal);
+                        }
                         m_renderer.DrawBackground(graphics, button_rect);
                     }
                     else
@@ -172,6 +177,7 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
                         Bitmap m_bitmap = new Bitmap(big_rect.Width, big_rect.Height);
                         m_combo.DrawToBitmap(m_bitmap, big_rect);
                         graphics.DrawImage(m_bitmap, rect_cmb);
+                        m_bitmap.Dispose();
 
                     }
                 }
@@ -314,6 +320,7 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
             }
             SolidBrush solidbrush = new SolidBrush(Color.Black);
             e.Graphics.DrawString(item_value, e.Font, solidbrush, text_rect);
+            solidbrush.Dispose();
         };
         list_box.MouseClick += delegate(object sender, MouseEventArgs e)
         {
@@ -342,8 +349,15 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
         ToolStripControlHost host = new ToolStripControlHost(list_box);
         host.AutoSize = false;
         host.Margin = new Padding(0, 0, 0, 0);
-        // The shared drop-down is emptied first so that only this cell's list is shown.
+        // The shared drop-down is emptied first so that only this cell's list is shown; the
+        // previous host and its list are disposed with it.
+        ToolStripItem[] old_items = new ToolStripItem[m_DropDownList.Items.Count];
+        m_DropDownList.Items.CopyTo(old_items, 0);
         m_DropDownList.Items.Clear();
+        foreach (ToolStripItem old_item in old_items)
+        {
+            old_item.Dispose();
+        }
         m_DropDownList.Items.Add(host);
         m_DropDownList.Show(DataGridView, new Point(cellDisplayRect.Left, cellDisplayRect.Bottom));
         list_box.Focus();

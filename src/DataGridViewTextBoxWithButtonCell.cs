@@ -136,7 +136,7 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
                 }
             }
         }
-        catch { }
+        catch (Exception ex) { MessageBox.Show(ex.Message); }
     }
 
 
@@ -144,9 +144,9 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
     {
         base.OnMouseLeave(rowIndex);
 
-        // Cursor is restored only when it was replaced, which happens only for cells whose button
-        // has a click event.
-        if (HasEventOnButtonClick())
+        // Cursor is restored only when it was replaced, which happens only while the mouse is on
+        // the button of a cell whose button has a click event.
+        if (HasEventOnButtonClick() && m_bMouseOnButton)
         {
             DataGridView.Cursor = m_SavedCursor;
         }

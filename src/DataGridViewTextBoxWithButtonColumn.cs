@@ -4,13 +4,14 @@ using System.ComponentModel;
 using System.Drawing;
 
 /// <summary>
-/// Column whose cells are DataGridViewTextBoxWithButtonCell; the button image and tooltip title are
+/// Column whose cells are DataGridViewTextBoxWithImgButtonCell (the abstract
+/// DataGridViewTextBoxWithButtonCell with an image button); the button image and tooltip title are
 /// held on the template and copied to every existing cell when set.
 /// </summary>
 public class DataGridViewTextBoxWithButtonColumn : DataGridViewColumn
 {
 	public DataGridViewTextBoxWithButtonColumn()
-		: base(new DataGridViewTextBoxWithButtonCell())
+		: base(new DataGridViewTextBoxWithImgButtonCell())
 	{
 	}
 
@@ -26,24 +27,24 @@ public class DataGridViewTextBoxWithButtonColumn : DataGridViewColumn
 
 		set
 		{
-			DataGridViewTextBoxWithButtonCell textWithButtonCell = value as DataGridViewTextBoxWithButtonCell;
+			DataGridViewTextBoxWithImgButtonCell textWithButtonCell = value as DataGridViewTextBoxWithImgButtonCell;
 
 			// A null template is allowed and passed through; only a non-null cell of another type
 			// is rejected, so the cast in TextBoxWithButtonCellTemplate cannot fail.
 			if (value != null && textWithButtonCell == null)
 			{
-				throw new InvalidCastException("Value provided for CellTemplate must be of type DataGridViewTextBoxWithButtonCell or derive from it.");
+				throw new InvalidCastException("Value provided for CellTemplate must be of type DataGridViewTextBoxWithImgButtonCell or derive from it.");
 			}
 			base.CellTemplate = value;
 		}
 	}
 
 
-	private DataGridViewTextBoxWithButtonCell TextBoxWithButtonCellTemplate
+	private DataGridViewTextBoxWithImgButtonCell TextBoxWithButtonCellTemplate
 	{
 		get
 		{
-			return (DataGridViewTextBoxWithButtonCell)CellTemplate;
+			return (DataGridViewTextBoxWithImgButtonCell)CellTemplate;
 		}
 	}
 
@@ -74,7 +75,7 @@ public class DataGridViewTextBoxWithButtonColumn : DataGridViewColumn
 				int rowCount = rows.Count;
 				for (int i = 0; i < rowCount; i++)
 				{
-					DataGridViewTextBoxWithButtonCell dataGridViewCell = rows[i].Cells[this.Index] as DataGridViewTextBoxWithButtonCell;
+					DataGridViewTextBoxWithImgButtonCell dataGridViewCell = rows[i].Cells[this.Index] as DataGridViewTextBoxWithImgButtonCell;
 					// Cells replaced in a row with another cell type are skipped rather than
 					// failing.
 					if (dataGridViewCell != null)
@@ -111,7 +112,7 @@ public class DataGridViewTextBoxWithButtonColumn : DataGridViewColumn
 				int rowCount = rows.Count;
 				for (int i = 0; i < rowCount; i++)
 				{
-					DataGridViewTextBoxWithButtonCell dataGridViewCell = rows[i].Cells[this.Index] as DataGridViewTextBoxWithButtonCell;
+					DataGridViewTextBoxWithImgButtonCell dataGridViewCell = rows[i].Cells[this.Index] as DataGridViewTextBoxWithImgButtonCell;
 					if (dataGridViewCell != null)
 					{
 						dataGridViewCell.ButtonToolTipTitle = value;

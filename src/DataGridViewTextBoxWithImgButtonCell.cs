@@ -19,12 +19,12 @@ public class DataGridViewTextBoxWithImgButtonCell : DataGridViewTextBoxWithButto
         this.ButtonClicked(this);
     }
     /// <summary>
-    /// The grid clones cells from the template, so the image and tooltip title must be copied here
-    /// or new rows lose them.
+    /// The grid clones cells from the template; the base clone copies the cell's own settings, and
+    /// the image and tooltip title must be copied here or new rows lose them.
     /// </summary>
     public override object Clone()
     {
-        DataGridViewTextBoxWithImgButtonCell cell = new DataGridViewTextBoxWithImgButtonCell();
+        DataGridViewTextBoxWithImgButtonCell cell = base.Clone() as DataGridViewTextBoxWithImgButtonCell;
         if (cell != null)
         {
             cell.ButtonImage = this.ButtonImage;
@@ -72,19 +72,14 @@ public class DataGridViewTextBoxWithImgButtonCell : DataGridViewTextBoxWithButto
             imgRect.Height = (int)System.Math.Round(((double)imgRect.Height) * scale);
         }
 
-        // After the image fits, the button is reduced to the image size in each axis, scaling both
-        // sides by the same factor.
+        // After the image fits, the button is reduced to the image size in each axis.
         if (imgRect.Height < r.Height)
         {
-            scale = (double)imgRect.Height / (double)(r.Height);
-            r.Height = (int)System.Math.Round(((double)r.Height) * scale);
-            r.Width = (int)System.Math.Round(((double)r.Width) * scale);
+            r.Height = imgRect.Height;
         }
         if (imgRect.Width < r.Width)
         {
-            scale = (double)imgRect.Width / (double)(r.Width);
-            r.Width = (int)System.Math.Round(((double)r.Width) * scale);
-            r.Height = (int)System.Math.Round(((double)r.Height) * scale);
+            r.Width = imgRect.Width;
         }
 
         Rectangle borderRect = this.BorderWidths(advancedBorderStyle);

@@ -46,10 +46,8 @@ public class KeyedSet<TKey, TValue> : HashSet<KeyValuePair<TKey, TValue>>
         }
     }
     public bool Add(TKey key, TValue val) {
-        var curValue = this[key];
-        // A stored null value is treated as absent, so a second pair with the same key is added.
-        // For non-nullable value types this test is never true.
-        if (curValue == null) {
+        // A missing key is told by the default pair, as in the indexer, so value types are added too.
+        if (FindByKey(key).Equals(default(KeyValuePair<TKey, TValue>))) {
             return Add(new KeyValuePair<TKey, TValue>(key, val));
         }
         this[key] = val;

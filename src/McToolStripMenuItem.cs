@@ -17,11 +17,13 @@ public class McToolStripMenuItem : ToolStripMenuItem
             SolidBrush b = new SolidBrush(this.ForeColor);
             if (this.Selected)
             {
-                e.Graphics.FillRectangle(new SolidBrush(SystemColors.Highlight), r);
+                e.Graphics.FillRectangle(SystemBrushes.Highlight, r);
+                b.Dispose();
                 b = new SolidBrush(Color.White);
             }
             // Any drawing exception is swallowed, leaving the item unpainted for this pass.
             e.Graphics.DrawString(Text, Font, b, r);
+            b.Dispose();
 
         }
         catch

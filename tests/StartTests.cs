@@ -27,5 +27,8 @@ public class StartTests
         Assert.Null(set[2]);
         set[2] = "two";
         Assert.Single(set);
+        var amounts = new KeyedSet<string, int>();
+        Assert.True(amounts.Add("a", 5));
+        Assert.Equal(5, amounts["a"]);
     }
 }
