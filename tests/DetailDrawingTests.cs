@@ -68,21 +68,39 @@ public class DetailDrawingTests : IDisposable
         Assert.Equal(new[] { 3300.0, 300.0, 3600.0 }, upper);
     }
 
-    [Fact]
-    public void APlanViewColumnGetsNoDimensions()
+    /// <summary>Runs act with the text of a template changed, then puts the template back.</summary>
+    static void WithTemplate(string name, string from, string to, Action act)
     {
-        string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Frame", "C0100.dwg");
+        string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Frame", name);
         string text = File.ReadAllText(template);
         try
         {
-            File.WriteAllText(template, text.Replace(">Facade<", ">Plan<"));
-            Commands.ColumnDetailDrawing(drawing.All, false);
-            Assert.Empty(Open("Колонны нижние 1К1 (K2-2)").GetObjects().OfType<McLinearDimension>());
+            File.WriteAllText(template, text.Replace(from, to));
+            act();
         }
         finally
         {
             File.WriteAllText(template, text);
         }
+    }
+
+    [Fact]
+    public void AColumnWithoutAFirstConsoleChainsFromBottomToTop()
+    {
+        WithTemplate("C0200.dwg", "\"hConsole1\" t=\"double\">3300.0<", "\"hConsole1\" t=\"double\">0.0<", () =>
+            Commands.ColumnDetailDrawing(drawing.All, false));
+        var upper = Open("Колонны верхние 2К1 (K2-3)").GetObjects().OfType<McLinearDimension>().Select(d => (double)Drawing.Data(d, "Measurement"));
+        Assert.Equal(new[] { 3600.0, 3600.0 }, upper);
+    }
+
+    [Fact]
+    public void APlanViewColumnGetsNoDimensions()
+    {
+        WithTemplate("C0100.dwg", ">Facade<", ">Plan<", () =>
+        {
+            Commands.ColumnDetailDrawing(drawing.All, false);
+            Assert.Empty(Open("Колонны нижние 1К1 (K2-2)").GetObjects().OfType<McLinearDimension>());
+        });
     }
 
     [Fact]
@@ -107,6 +125,18 @@ public class DetailDrawingTests : IDisposable
         {
             File.Move(template + ".off", template);
         }
+    }
+
+    [Fact]
+    public void AppendingADrawingShiftsOnlyTheCopies()
+    {
+        string target = Path.Combine(drawing.Folder, "target.dwg");
+        File.Copy(drawing.Document.FileName, target);
+        McObjectId column = drawing.Elements("Column")[0];
+        PlatformOperations.AppendAllContentsToDocument(drawing.Document.FileName, target);
+        Assert.Equal(0.0, Utils.GetPropertyDouble(column, "Origin point X:"));
+        var copied = McDocumentsManager.GetDocument(target).GetObjects().Select(o => Utils.GetPropertyDouble(o.ID, "Origin point X:"));
+        Assert.Contains(13500.0, copied);
     }
 
     [Fact]

@@ -137,6 +137,7 @@ public class FrameRulesTests : IDisposable
         Assert.True(k.CompareTo(a) < 0);
         Assert.True(a.CompareTo(null) < 0);
         Assert.Equal(0, new CompoundPosition { Number = 1 }.CompareTo(new CompoundPosition { Number = 2 }));
+        Assert.Equal(0, FrameElementComparer.CompareBeamsByPosition(null, null));
         Assert.Equal("K3-", k.ToString());
         Assert.Equal("Р-1а", b.ToString());
     }
@@ -152,8 +153,29 @@ public class FrameRulesTests : IDisposable
         Assert.Equal(3300, insert.MinLevel);
         Assert.Equal(6600, insert.MaxLevel);
         Assert.Equal(new[] { 6750.0, 3450.0 }, insert.ConnectionLevels);
+        insert.StrLevel = "9.9";
+        Assert.Equal(new[] { 9900.0 }, insert.Levels.Values);
+        Assert.Equal(9900, insert.MinLevel);
+        Assert.Equal(9900, insert.MaxLevel);
         Utils.SetProperty(beam, "strLevel", "");
         Assert.True(double.IsNaN(new BeamInsert(beam).MinLevel));
+    }
+
+    [Fact]
+    public void AxesKeepTheirEndsWhenReversedAndFindThePointsOnThem()
+    {
+        var entity = drawing.Objects<McAxisEntity>()[0];
+        var linear = (McBasicAxis.McAxisSpecificLinear)entity.Axis;
+        linear.setPoints(new Point3d(1000.25, 7500, 0), new Point3d(1000.25, -1500, 0));
+        var axis = new LinearAxis(entity);
+        Assert.True(Geometry.CanPointBeOnAxis(axis, new Point3d(1000.25, 0, 0)));
+        Assert.True(Geometry.IsRoughlyPointOnSegment(new Point3d(1000.25, 0, 0), axis));
+        Assert.False(Geometry.IsRoughlyPointOnSegment(new Point3d(1300.25, 0, 0), axis));
+        axis.StartPoint = new Point3d(1000.25, -2000, 0);
+        Assert.Equal(new Point3d(1000.25, -2000, 0), linear.EndPoint);
+        Assert.Equal(new Point3d(1000.25, 7500, 0), linear.StartPoint);
+        axis.Markers = new List<string> { "1а" };
+        Assert.Equal("1а", axis.Markers[0]);
     }
 
     [Fact]
@@ -176,5 +198,18 @@ public class FrameRulesTests : IDisposable
         var beam = atCorner.Single(c => c.ChildElement is BeamInsert);
         Assert.Equal(FrameElementConnection.RelativeDirection.ContrDirectional, beam.Direction);
         Assert.Contains(atCorner, c => c.ChildElement is ColumnInsert);
+    }
+
+    [Fact]
+    public void ABeamConnectsTwoHundredTenInwardFromItsEndsToo()
+    {
+        McObjectId part = drawing.Elements("Part")[0];
+        var beam = new BeamInsert(drawing.Elements("Beam")[0]);
+        Point3d inward = beam.PntEnd - beam.VecDirection * 210 / beam.VecDirection.Length;
+        Utils.SetProperty(part, "Origin point X:", inward.X);
+        Utils.SetProperty(part, "Origin point Y:", inward.Y);
+        var plan = new Frame(drawing.All);
+        var planBeam = plan.FrameElements.Single(b => b.MultiObject.ID.Equals(beam.MultiObject.ID));
+        Assert.Contains(plan.Connections.ConnectionsOf(planBeam), c => c.ChildElement is PartInsert || c.ParentElement is PartInsert);
     }
 }

@@ -39,13 +39,17 @@ public class ReportTablesTests : IDisposable
 
     static string[] Row(List<string[]> rows, string position) { return rows.Single(r => r[0] == position); }
 
+    /// <summary>The names in the group rows, which have no other value.</summary>
+    static List<string> Groups(List<string[]> rows) { return rows.Where(r => r.Count(c => c != "") == 1).Select(r => r[2]).ToList(); }
+
     [Fact]
     public void ListOfPartsGroupsPositionsByTypeWithCountsAndMass()
     {
         Commands.ListOfParts(drawing.All, true);
         var rows = PlacedRows();
-        var groups = rows.Where(r => r[0] == "@rfPosition").Select(r => r[2]).ToList();
+        var groups = Groups(rows);
         Assert.Equal(new[] { "Колонны нижние", "Колонны верхние", "Ригели", "Диафрагмы", "Соединительные детали" }, groups);
+        Assert.Equal(new[] { "", "", "Ригели", "", "", "" }, rows.Single(r => r[2] == "Ригели"));
         Assert.Equal(new[] { "K1-2", "ГОСТ 123", "1К1", "4", "5000", "" }, Row(rows, "K1-2"));
         Assert.Equal("6", Row(rows, "Р-1а")[3]);
         Assert.Equal("1", Row(rows, "Д-1а")[3]);
@@ -67,7 +71,7 @@ public class ReportTablesTests : IDisposable
         AnswerTypes(list => list.SetItemChecked(list.Items.IndexOf("Ригели"), false), DialogResult.OK);
         Drawing.Answer("*", "0,-5000,0");
         Commands.CommandListOfParts();
-        var groups = PlacedRows().Where(r => r[0] == "@rfPosition").Select(r => r[2]).ToList();
+        var groups = Groups(PlacedRows());
         Assert.Equal(new[] { "Колонны нижние", "Колонны верхние", "Диафрагмы", "Соединительные детали" }, groups);
         Assert.Equal(new Multicad.Geometry.Point3d(0, -5000, 0), Drawing.Data(drawing.Objects<McTable>().Single(), "Base"));
     }
@@ -78,7 +82,7 @@ public class ReportTablesTests : IDisposable
         AnswerTypes(list => list.SetItemChecked(0, false), DialogResult.Cancel);
         Drawing.Answer("*", "0,0,0");
         Commands.CommandListOfPartsByLevel();
-        Assert.Equal(5, PlacedRows().Count(r => r[0] == "@rfPosition"));
+        Assert.Equal(5, Groups(PlacedRows()).Count);
     }
 
     [Fact]
@@ -102,6 +106,20 @@ public class ReportTablesTests : IDisposable
         McObjectId upper = drawing.Elements("Column").First(id => Drawing.Prop(id, "rfPosition") == "K2-3");
         Assert.Equal(33.5, Utils.GetPropertyDouble(upper, "ColumnLoad"));
         Assert.Contains("Колонне K2-2 назначена расчетная нагрузка 105.5", drawing.Output);
+    }
+
+    [Fact]
+    public void BeamLoadsCountOnceAndABeamWithoutSpanTakesHalfItsMass()
+    {
+        foreach (McObjectId beam in drawing.Elements("Beam")) Utils.SetProperty(beam, "rL", double.NaN);
+        var plan = new Frame(drawing.All);
+        plan.SetPositionsForAll();
+        var calculator = new FrameColumnLoadsCalculator(plan);
+        calculator.PrintColumnLoads(false, true);
+        calculator.PrintColumnLoads(false, true);
+        var tables = drawing.Objects<McTable>().Select(t => t.Rows.Skip(3).Select(r => r.Cells.Select(c => c.Value).ToArray()).ToList()).ToList();
+        Assert.Equal(tables[0], tables[1]);
+        Assert.Equal(new[] { "3", "3", "9.900", "K2-3", "2.5", "13", "15.5", "15.5", "40" }, tables[1].First(r => r[3] == "K2-3"));
     }
 
     [Fact]

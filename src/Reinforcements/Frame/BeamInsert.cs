@@ -60,7 +60,7 @@ namespace Reinforcements.Frame
       // When rL is non-zero, each support carries half of the mass in tonnes (Mass / 1000) plus
       // AddLoad per metre over rL in millimetres. Example: Mass 2000, AddLoad 3, rL 6000 gives (2
       // + 18) / 2 = 10.
-      if (_rL != 0) // если rL задано
+      if (_rL != 0 && !double.IsNaN(_rL)) // если rL задано
         _selfLoad = (Mass / 1000.0 + addLoad * (_rL / 1000.0)) / 2.0; // задано значение rL, расстояние между опорами
       else
         _selfLoad = Mass / 2000.0;

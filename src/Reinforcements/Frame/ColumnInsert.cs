@@ -243,7 +243,11 @@ namespace Reinforcements.Frame {
             }
             Point3d curPoint = this.PntOrigin + new Vector3d(0, removeFromConsole, 0);
             points.Add(curPoint);
-            points.Add(curPoint + new Vector3d(0, _hConsole1, 0));
+            if (_hConsole1 != 0) {
+                // The first console's point is added only when there is a first console. This
+                // keeps the chain from having an empty first segment.
+                points.Add(curPoint + new Vector3d(0, _hConsole1, 0));
+            }
             if (_rFloor>1) {
                 // One point for each intermediate floor, spaced hConsole2 apart above the first
                 // console.
@@ -251,11 +255,7 @@ namespace Reinforcements.Frame {
                     points.Add(curPoint + new Vector3d(0, _hConsole1 + i * _hConsole2, 0));
                 }
             }
-            if (_hConsole1 != 0) {
-                // The top point is added only when there is a first console. This keeps the chain
-                // from having an empty first segment.
-                points.Add(curPoint + new Vector3d(0, H, 0));
-            }
+            points.Add(curPoint + new Vector3d(0, H, 0));
 
             // The chain is offset by 30 and the overall height dimension by 40, so the two do not
             // overlap.

@@ -132,9 +132,8 @@ namespace Reinforcements.Frame
         {
             PlatformOperations.WriteLine("Проверка колонн по стыкам:");
 
-            // Starts at 0, so a column numbered 0 has its first storey treated as a continuation
-            // of an empty Column.
-            int currentNumber = 0;
+            // Starts below any column number, so the first storey always starts a new column.
+            int currentNumber = -1;
             Column prevColumn = new Column();
             bool AllEqual = true;
 
@@ -203,8 +202,8 @@ namespace Reinforcements.Frame
 
         /// <summary>
         /// Regroups columns from top to bottom and adds each connected beam's self load to the
-        /// column's BeamLoad once per level the beam has. Running it twice adds the beam loads
-        /// again because BeamLoad is not reset.
+        /// column's BeamLoad once per level the beam has. BeamLoad is reset first, so running it
+        /// twice gives the same loads.
         /// </summary>
         private void CalculateColumnLoads()
         {
@@ -229,7 +228,7 @@ namespace Reinforcements.Frame
                     curNumber++;
                 }
 
-
+                column.BeamLoad = 0;
                 foreach (FrameElementConnection connection in Connections.ConnectionsOf(column))
                 {
                     if (connection.ChildElement is BeamInsert)

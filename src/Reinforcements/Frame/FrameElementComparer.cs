@@ -131,11 +131,10 @@ namespace Reinforcements.Frame {
         /// </summary>
         public static int CompareBeamsByPosition(BeamInsert beam1, BeamInsert beam2) {
             var elementsIsNull = CompareBeamsByTypeRfName(beam1, beam2);
-            if (elementsIsNull != 0) {
+            // Two nulls compare equal inside CompareBeamsByTypeRfName and return here too.
+            if (elementsIsNull != 0 || beam1 == null) {
                 return elementsIsNull;
             }
-            // The nulls were already handled inside CompareBeamsByTypeRfName, but only a non-zero
-            // result returns early. When both are null this call is reached and dereferences null.
             if (beam1.IsABeam() && beam2.IsABeam()) {
                 return CompareBeamsByAddParts(beam1, beam2);
             }
@@ -147,7 +146,8 @@ namespace Reinforcements.Frame {
 
         public static int CompareBeamsByTypeRfName(BeamInsert beam1, BeamInsert beam2) {
             var elementsIsNull = CompareElementsAreNull(beam1, beam2);
-            if (elementsIsNull != 0) {
+            // Two nulls compare equal and return here too.
+            if (elementsIsNull != 0 || beam1 == null) {
                 return elementsIsNull;
             }
             var typeCompare = beam1.StrTheType.CompareTo(beam2.StrTheType);
@@ -167,7 +167,8 @@ namespace Reinforcements.Frame {
         /// </summary>
         public static int CompareBeamsByAddParts(BeamInsert beam1, BeamInsert beam2) {
             var elementsIsNull = CompareElementsAreNull(beam1, beam2);
-            if (elementsIsNull != 0) {
+            // Two nulls compare equal and return here too.
+            if (elementsIsNull != 0 || beam1 == null) {
                 return elementsIsNull;
             }
             if (beam1.NumParts > beam2.NumParts) {

@@ -117,6 +117,16 @@ namespace Reinforcements.Frame
 
                     list.AddRange(localList);
                 }
+
+                // The points 210 inward from both ends are registered in AddToConnections too.
+                foreach (Point3d inwardPoint in new[] { beam.PntOrigin + beam.VecDirection * 210 / beam.VecDirection.Length, beam.PntEnd - beam.VecDirection * 210 / beam.VecDirection.Length })
+                {
+                    Point3d keyPoint = Geometry.RoundPoint(inwardPoint);
+                    if (_connections.ContainsKey(keyPoint))
+                    {
+                        list.AddRange(_connections[keyPoint]);
+                    }
+                }
             }
 
 

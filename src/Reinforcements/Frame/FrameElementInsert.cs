@@ -78,8 +78,7 @@ namespace Reinforcements.Frame
             _strTheType = Utils.GetProperty(this.MultiObject.ID, "strTheType");
             _rfName = Utils.GetProperty(this.MultiObject.ID, "rfName");
             _strLevel = Utils.GetProperty(this.MultiObject.ID, "strLevel");
-            // Min and max are worked out once here; setting StrLevel later does not update Levels,
-            // MinLevel or MaxLevel.
+            // Min and max are worked out here and again whenever StrLevel is set.
             _levels = ParseLevels(_strLevel);
             _minLevel = MinLevelFromLevels(_levels);
             _maxLevel = MaxLevelFromLevels(_levels);
@@ -115,7 +114,14 @@ namespace Reinforcements.Frame
         public string StrLevel
         {
             get { return _strLevel; }
-            set { _strLevel = value; Utils.SetProperty(this.MultiObject.ID, "strLevel", value); }
+            set
+            {
+                _strLevel = value;
+                _levels = ParseLevels(_strLevel);
+                _minLevel = MinLevelFromLevels(_levels);
+                _maxLevel = MaxLevelFromLevels(_levels);
+                Utils.SetProperty(this.MultiObject.ID, "strLevel", value);
+            }
         }
 
         public double MinLevel

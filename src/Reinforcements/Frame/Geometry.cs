@@ -156,12 +156,11 @@ namespace Reinforcements.Frame
                 pnt.Y - axis.StartPoint.Y,
                 pnt.Z - axis.StartPoint.Z);
 
-            // |AB×AC|/|AB| is the distance from the point to the line. It is divided by |AB| again
-            // below, so the test is relative to the segment length.
+            // |AB×AC|/|AB| is the distance from the point to the line.
             double dist = AB.CrossProduct(AC).Length;
             dist = dist / AB.Length;
 
-            bool overDist = (dist / AB.Length) < Geometry.tolerance;
+            bool overDist = dist < Geometry.tolerance;
 
             // Projection parameter along AB: 0 at the start, 1 at the end, with 0.1 of slack on
             // each side.
@@ -327,8 +326,8 @@ namespace Reinforcements.Frame
         /// <returns></returns>
         public static bool CanPointBeOnAxis(LinearAxis axis, Point3d point3d)
         {
-            // The box is rounded to one decimal, but the point is not rounded and there is no
-            // tolerance.
+            // The box and the point are rounded to one decimal; there is no tolerance.
+            point3d = RoundPoint(point3d);
             double minX = Math.Round(Math.Min(axis.StartPoint.X, axis.EndPoint.X), Geometry.precision);
             double maxX = Math.Round(Math.Max(axis.StartPoint.X, axis.EndPoint.X), Geometry.precision);
 

@@ -14,6 +14,7 @@ namespace Reinforcements.Frame {
         Point3d _startPoint, _endPoint;
         Vector3d _direction;
         List<string> _markers;
+        bool _reversed;
 
         public LinearAxis(McAxisEntity multicadAxis) {
             McBasicAxis.McAxisSpecificLinear multiAxis = (McBasicAxis.McAxisSpecificLinear)multicadAxis.Axis;
@@ -32,6 +33,7 @@ namespace Reinforcements.Frame {
             // parallel axes share an origin side.
             if (_direction.IsCodirectionalTo(xMinus) || _direction.IsCodirectionalTo(yMinus)) {
                 _direction = -_direction;
+                _reversed = true;
                 _startPoint = _multiAxis.EndPoint;
                 _endPoint = _multiAxis.StartPoint;
             }
@@ -47,9 +49,8 @@ namespace Reinforcements.Frame {
             get { return _startPoint; }
             set { 
                 _startPoint = value;
-                // The setter writes the normalized point to the drawing object, which for a
-                // reversed axis is its original end, swapping its ends there.
-                _multiAxis.StartPoint = value;
+                // For a reversed axis the normalized start is the drawing object's end.
+                if (_reversed) _multiAxis.EndPoint = value; else _multiAxis.StartPoint = value;
             } 
         }
 
@@ -57,7 +58,7 @@ namespace Reinforcements.Frame {
             get { return _endPoint; }
             set {
                 _endPoint = value;
-                _multiAxis.EndPoint = value;
+                if (_reversed) _multiAxis.StartPoint = value; else _multiAxis.EndPoint = value;
             }
         }
 
@@ -72,11 +73,12 @@ namespace Reinforcements.Frame {
         public List<string> Markers {
             get { return _markers; }
             set { 
-                // Overwrites markers in the drawing object by index without updating the cached
-                // list; value must not have more items than the axis has markers.
+                // Overwrites markers in the drawing object and the cached list by index; value must
+                // not have more items than the axis has markers.
                 for (int i = 0; i < value.Count; i++) {
                     string marker = value[i];
                     _multiAxis.Markers[i].Value = marker;
+                    _markers[i] = marker;
                 }
             }
         }

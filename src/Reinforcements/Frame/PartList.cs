@@ -509,11 +509,17 @@ namespace Reinforcements.Frame
 
             foreach (string type in _partList.Keys)
             {
-                // Header row for the type group: only the name column gets the type string.
+                // Header row for the type group: the name column gets the type string, and the
+                // other marker cells are cleared.
                 table.Rows.CopyRange(cols.TemplateRowIndex, currentRow, 1, false);
                 var currentRowObject = table.Rows[currentRow];
 
+                SetValueToCell(currentRowObject, string.Empty, cols.RfPosition);
+                SetValueToCell(currentRowObject, string.Empty, cols.Designation);
                 SetValueToCell(currentRowObject, type, cols.RfName);
+                SetValueToCell(currentRowObject, string.Empty, cols.Total);
+                SetValueToCell(currentRowObject, string.Empty, cols.Mass);
+                SetValueToCell(currentRowObject, string.Empty, cols.RfNote);
 
                 currentRow++;
 

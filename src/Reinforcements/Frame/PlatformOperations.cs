@@ -56,12 +56,18 @@ namespace Reinforcements.Frame {
             var sourceObjects = McObjectManager.SelectObjects(sourceObjectsFilter);
             foreach (var objId in sourceObjects) {
                 var item = objId.GetObject().Cast<McDbObject>();
-                // This moves the objects inside the source document itself, so the source drawing
-                // is left shifted after the copy.
+                // This moves the objects inside the source document itself; they are moved back
+                // after the copy.
                 item.Entity.DbEntity.Transform(isomerticationMatrix);
                 item.Entity.DbEntity.Update();
             }
             sourceDoc.CopyObjects(sourceObjects, targetDoc);
+            var backMatrix = Matrix3d.Displacement(new Vector3d(-baseShiftX, 0, 0));
+            foreach (var objId in sourceObjects) {
+                var item = objId.GetObject().Cast<McDbObject>();
+                item.Entity.DbEntity.Transform(backMatrix);
+                item.Entity.DbEntity.Update();
+            }
         }
 
         public static bool CommandPromptYesOrNo(string prompt) {

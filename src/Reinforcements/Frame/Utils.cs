@@ -52,7 +52,7 @@ namespace Reinforcements.Frame
 			PlatformOperations.WriteLine(PlatformOperations.DebugMessageWriteMedia.InDebMon, "<element id=\"" + obj.ID.ToString() + "\"");
 			foreach (var propertyName in propertySource.ObjectProperties.GetNames())
 			{
-				PlatformOperations.WriteLine(PlatformOperations.DebugMessageWriteMedia.InDebMon, "\t" + propertyName.Trim().Replace(' ', '_') + "=\"" + propertySource.ObjectProperties[propertyName].ToString() + "\"");
+				PlatformOperations.WriteLine(PlatformOperations.DebugMessageWriteMedia.InDebMon, "\t" + propertyName.Trim().Replace(' ', '_') + "=\"" + Convert.ToString(propertySource.ObjectProperties[propertyName]) + "\"");
 			}
 			PlatformOperations.WriteLine(PlatformOperations.DebugMessageWriteMedia.InDebMon, "/>");
 		}
