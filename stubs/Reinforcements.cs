@@ -192,7 +192,12 @@ namespace Multicad.Reinforcements
             List("SubTypes").Add(sub);
         }
 
-        public void RemoveSubType(string id) { List("SubTypes").Remove(SubType(id)); }
+        /// <summary>Removes the subtype; when it was the default, the first one left becomes the default.</summary>
+        public void RemoveSubType(string id)
+        {
+            List("SubTypes").Remove(SubType(id));
+            if (DefaultSubType == id) DefaultSubType = SubTypes.FirstOrDefault() ?? "";
+        }
 
         public int GetSubTypeIcon(string id) { return SubType(id)["Icon"] as int? ?? -1; }
         public void SetSubTypeIcon(string id, int icon) { SubType(id)["Icon"] = icon; }

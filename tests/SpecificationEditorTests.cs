@@ -48,11 +48,14 @@ public class SpecificationEditorTests : IDisposable
             int copy = Dialogs.Row(grid, "IDColumn", "CLAMP") + 1;
             grid.Rows[copy].Cells["IDColumn"].Value = "LOOP";
             grid.Rows[copy].Cells["LocalNameColumn"].Value = "Петля";
+            int type = Dialogs.Row(grid, "IDColumn", "PartRod");
+            grid.Rows[type].Cells["ImageColumn"].Value = "";
+            Dialogs.Select(grid, Dialogs.Row(grid, "IDColumn", "NewSubType"));
+            Dialogs.Click(editor, "btn_SetDefault");
+            Dialogs.Click(editor, "btn_Delete");
+            Assert.DoesNotContain("NewSubType", Dialogs.Column(grid, "IDColumn"));
             Dialogs.Select(grid, Dialogs.Row(grid, "IDColumn", "STUD"));
             Dialogs.Click(editor, "btn_SetDefault");
-            Dialogs.Select(grid, Dialogs.Row(grid, "IDColumn", "NewSubType"));
-            Dialogs.Click(editor, "btn_Delete");
-            int type = Dialogs.Row(grid, "IDColumn", "PartRod");
             grid.Rows[type].Cells["LocalNameColumn"].Value = "Арматура";
             grid.Rows[type].Cells["ImageColumn"].Value = "5";
             Ok(editor);
@@ -61,6 +64,7 @@ public class SpecificationEditorTests : IDisposable
         Assert.Equal(new[] { "CLAMP", "LOOP", "ROD", "STUD" }, rod.SubTypes.OrderBy(id => id));
         Assert.Equal("Петля", rod.GetSubTypeName("LOOP"));
         Assert.Equal("Хомуты", rod.GetSubTypePluralName("LOOP"));
+        Assert.Equal("Хомут", rod.GetSubTypeDefaultName("LOOP"));
         Assert.Equal("STUD", rod.DefaultSubType);
         Assert.Equal("Арматура", rod.Name);
         Assert.Equal(5, rod.Icon);
@@ -154,6 +158,9 @@ public class SpecificationEditorTests : IDisposable
         Edit(editor =>
         {
             var grid = Page<ElementSpecificationGrid>(editor, 1);
+            var before = Dialogs.Column(grid, "TypeColumn");
+            Drag(grid, Dialogs.Row(grid, "TypeColumn", "PartMR"), 0);
+            Assert.Equal(before, Dialogs.Column(grid, "TypeColumn"));
             Drag(grid, Dialogs.Row(grid, "TypeColumn", "PartRod"), Dialogs.Row(grid, "TypeColumn", "Grid"));
             Assert.Equal(new[] { "Сборочные единицы", "PRODUCT", "PartRod", "Grid", "Детали", "PartMR" }, Dialogs.Column(grid, "TypeColumn"));
             Ok(editor);
@@ -166,6 +173,7 @@ public class SpecificationEditorTests : IDisposable
         Assert.Equal("Стержень", kept[1].SubType);
         var parts = structure.GetSection(1);
         Assert.True(parts.GetElementType(0).Erased);
+        Assert.False(parts.GetElementType(1).Erased);
         Assert.Equal(1, parts.GetElementType(1).Order);
     }
 
@@ -175,6 +183,9 @@ public class SpecificationEditorTests : IDisposable
         Edit(editor =>
         {
             var grid = Page<SteelSpecificationGrid>(editor, 2);
+            var before = Dialogs.Column(grid, "SubTypeColumn");
+            Drag(grid, Dialogs.Row(grid, "SubTypeColumn", "STUD"), 0);
+            Assert.Equal(before, Dialogs.Column(grid, "SubTypeColumn"));
             Dialogs.Select(grid, Dialogs.Row(grid, "TypeColumn", "Армирование"));
             Dialogs.Click(editor, "btn_CreateSubType");
             Dialogs.Select(grid, Dialogs.Row(grid, "SubTypeColumn", "STUD"));

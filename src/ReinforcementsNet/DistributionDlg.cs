@@ -1762,7 +1762,7 @@ namespace ReinforcementsNet
             // The empty last row can never be deleted or moved, and Up needs a row above.
             btnDel.Enabled = iIdxMin < this.dataGridView.Rows.Count - 1 &&
                              iIdxMax < this.dataGridView.Rows.Count - 1;
-            btnUp.Enabled = iIdxMin > 0 && iIdxMin < this.dataGridView.Rows.Count - 1;
+            btnUp.Enabled = iIdxMin > 0 && iIdxMax < this.dataGridView.Rows.Count - 1;
             // Down must stop before the row above the empty last row, since moving into that row
             // is not allowed.
             btnDown.Enabled = iIdxMax < this.dataGridView.Rows.Count - 2;

@@ -671,7 +671,8 @@ namespace ReinforcementsNet
 
     protected override bool CanMoveRows(List<DataGridViewRow> rows, int iRowToInsert)
     {
-      return true;
+      // A type row needs a section row above it, so only a section may go before the first row.
+      return iRowToInsert > 0 || IsSectionRow(rows[0].Index);
     }
 
     /// <summary>

@@ -288,7 +288,7 @@ namespace ReinforcementsNet
                 SteelSpecification.SourceIsXml = checkBox.Checked;
                 // Every control on a tab page is cast to SpecificationGrid, so a page must hold
                 // nothing but its grid. Any other control throws here, and the catch below
-                // swallows it.
+                // shows the error.
                 foreach (SpecificationGrid item in TabControl.SelectedTab.Controls)
                 {
                     if (item == null)
@@ -298,7 +298,7 @@ namespace ReinforcementsNet
                     item.UpdateButtonsState();
                 }
             }
-            catch { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace ReinforcementsNet
                         break;
                 }
             }
-            catch { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         /// <summary>
@@ -541,16 +541,17 @@ namespace ReinforcementsNet
                 var hwndList = new List<IntPtr>();
                 var classNameList = new List<string>();
                 // Walks from the window that received the key up through its parents until it
-                // reaches the dialog, recording each class name in lower case.
+                // reaches the dialog or a window without a parent, recording each class name in
+                // lower case.
                 IntPtr current = msg.HWnd;
-                while (true)
+                while (current != IntPtr.Zero)
                 {
                     const int nChars = 256;
                     string name = new string(new char[nChars]);
                     GetClassName(current, name, nChars);
                     classNameList.Add(name.ToLowerInvariant());
                     hwndList.Add(current);
-                    // The walk ends only on reaching the dialog's own handle.
+                    // The walk ends early on reaching the dialog's own handle.
                     if (current == Handle)
                         break;
                     current = GetParent(current);

@@ -327,6 +327,7 @@ namespace ReinforcementsNet {
 						e.Graphics.DrawLine(pen, e.CellBounds.Left, e.CellBounds.Top + 1, e.CellBounds.Right, e.CellBounds.Top + 1);
 					else
 						e.Graphics.DrawLine(pen, e.CellBounds.Left, e.CellBounds.Bottom - 3, e.CellBounds.Right, e.CellBounds.Bottom - 3);
+					pen.Dispose();
 				}
 			} catch { }
 		}

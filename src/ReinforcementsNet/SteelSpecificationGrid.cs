@@ -549,9 +549,9 @@ namespace ReinforcementsNet
 			}
 
 			List<string> elementTypes = getDataSource( cell.RowIndex, cell.ColumnIndex ) as List<string>;
-			// A subtype is accepted only if it is in the list the type cell last loaded. Anything
-			// else reverts to the stored subtype.
-			if ( elementTypes.Contains( sValue ) )
+			// A subtype is accepted only if it is in the list the type cell last loaded; a type
+			// without subtypes has no list. Anything else reverts to the stored subtype.
+			if ( elementTypes != null && elementTypes.Contains( sValue ) )
 			{
 				tag.SteelTypeInfo.SubType = sValue;
 				tag.SteelTypeInfo.HasSubType = true;
@@ -677,7 +677,8 @@ namespace ReinforcementsNet
 
 		protected override bool CanMoveRows( List<DataGridViewRow> rows, int iRowToInsert )
 		{
-			return true;
+			// An entry row needs a header row above it, so only a header may go before the first row.
+			return iRowToInsert > 0 || IsSectionRow( rows[0].Index );
 		}
 
 		protected override void OnBeforeRowsMoved( List<DataGridViewRow> rows )

@@ -591,7 +591,7 @@ namespace ReinforcementsNet
 			{
 				img = Multicad.AplicationServices.McContext.CommonImageList.Images[iIcon];
 			}
-			else
+			else if(itemClass.Icon >= 0 && itemClass.Icon < Multicad.AplicationServices.McContext.CommonImageList.Images.Count)
 			{
 				img = Multicad.AplicationServices.McContext.CommonImageList.Images[itemClass.Icon];
 			}
@@ -711,6 +711,7 @@ namespace ReinforcementsNet
 				GraphicsUnit units = GraphicsUnit.Pixel;
 				RectangleF destRect = img.GetBounds(ref units);
 				g.DrawImage(markerImage, destRect);
+				g.Dispose();
 			}
 			catch
 			{ }
@@ -1140,6 +1141,13 @@ namespace ReinforcementsNet
 
 			string sPrefix = itemClass.GetSubTypePrefix(subTypeData.sSubTypeID);
 			itemClass.SetSubTypePrefix(sValue, sPrefix);
+
+			itemClass.SetSubTypeDefaultName(sValue, itemClass.GetSubTypeDefaultName(subTypeData.sSubTypeID));
+			itemClass.SetSubTypeDefaultDesignation(sValue, itemClass.GetSubTypeDefaultDesignation(subTypeData.sSubTypeID));
+			itemClass.SetSubTypeDefaultNote(sValue, itemClass.GetSubTypeDefaultNote(subTypeData.sSubTypeID));
+			itemClass.SetSubTypeComment(sValue, itemClass.GetSubTypeComment(subTypeData.sSubTypeID));
+			if(itemClass.DefaultSubType == subTypeData.sSubTypeID)
+				itemClass.DefaultSubType = sValue;
 
 			// The old subtype goes only after its values are copied to the new id.
 			itemClass.RemoveSubType(subTypeData.sSubTypeID);
