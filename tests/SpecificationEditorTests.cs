@@ -37,6 +37,7 @@ public class SpecificationEditorTests : IDisposable
     [Fact]
     public void TypesTabEditsSubtypesAndTextsAndOkKeepsThem()
     {
+        Settings.GetItemClass(Item.ItemType.PartRod).Icon = -1;
         Assert.True(Edit(editor =>
         {
             var grid = Page<TypesInfoGrid>(editor, 0);
@@ -49,7 +50,6 @@ public class SpecificationEditorTests : IDisposable
             grid.Rows[copy].Cells["IDColumn"].Value = "LOOP";
             grid.Rows[copy].Cells["LocalNameColumn"].Value = "Петля";
             int type = Dialogs.Row(grid, "IDColumn", "PartRod");
-            grid.Rows[type].Cells["ImageColumn"].Value = "";
             Dialogs.Select(grid, Dialogs.Row(grid, "IDColumn", "NewSubType"));
             Dialogs.Click(editor, "btn_SetDefault");
             Dialogs.Click(editor, "btn_Delete");
