@@ -1,8 +1,6 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
-using Multicad;
 
 /// <summary>
 /// Header cell that draws an image at the right edge and raises ButtonClicked when that image is
@@ -11,11 +9,11 @@ using Multicad;
 public class DataGridViewColumnHeaderWithButtonCell : DataGridViewColumnHeaderCell {
     private Image m_btnImg;
     private string m_sToolTipTitle;
-    ToolTip m_tt = new ToolTip();
+    ToolTip m_toolTip = new ToolTip();
     private bool m_bMouseOnButton = false;
 
     public DataGridViewColumnHeaderWithButtonCell() {
-        this.m_tt.Active = false;
+        this.m_toolTip.Active = false;
     }
 
     /// <summary>
@@ -32,7 +30,7 @@ public class DataGridViewColumnHeaderWithButtonCell : DataGridViewColumnHeaderCe
         return result;
     }
 
-    public System.Drawing.Image ButtonImage {
+    public Image ButtonImage {
         get { return this.m_btnImg; }
         set { this.m_btnImg = value; }
     }
@@ -55,46 +53,46 @@ public class DataGridViewColumnHeaderWithButtonCell : DataGridViewColumnHeaderCe
         Rectangle btnImgBounds = colHeadRect;
         btnImgBounds.Width -= (borderBounds.Right + borderBounds.Left);
         btnImgBounds.Height -= (borderBounds.Bottom + borderBounds.Top);
-        btnImgBounds.Width = System.Math.Min(btnImgBounds.Width, btnImgBounds.Height);
+        btnImgBounds.Width = Math.Min(btnImgBounds.Width, btnImgBounds.Height);
         btnImgBounds.Height = btnImgBounds.Width;
 
         GraphicsUnit btnImgUnit = GraphicsUnit.Pixel;
         // ButtonImage must be set before the cell is painted or measured, otherwise this
         // dereferences null.
-        Rectangle origBtnImgRect = Rectangle.Round(this.m_btnImg.GetBounds(ref btnImgUnit));
+        Rectangle imgRect = Rectangle.Round(this.m_btnImg.GetBounds(ref btnImgUnit));
 
         // First scale the image down to fit the square, keeping aspect ratio; e.g. a 32x32 image
         // in a 20 px square becomes 20x20.
-        if (origBtnImgRect.Height > btnImgBounds.Height) {
-            double newHeightRate = ((double)btnImgBounds.Height) / ((double)origBtnImgRect.Height);
-            origBtnImgRect.Height = (int)System.Math.Round((double)(origBtnImgRect.Height * newHeightRate));
-            origBtnImgRect.Width = (int)System.Math.Round((double)(origBtnImgRect.Width * newHeightRate));
+        if (imgRect.Height > btnImgBounds.Height) {
+            double newHeightRate = (double)btnImgBounds.Height / imgRect.Height;
+            imgRect.Height = (int)Math.Round(imgRect.Height * newHeightRate);
+            imgRect.Width = (int)Math.Round(imgRect.Width * newHeightRate);
         }
 
-        if (origBtnImgRect.Width > btnImgBounds.Width) {
-            double newWidthRate = ((double)btnImgBounds.Width) / ((double)origBtnImgRect.Width);
-            origBtnImgRect.Width = (int)System.Math.Round((double)(origBtnImgRect.Width * newWidthRate));
-            origBtnImgRect.Height = (int)System.Math.Round((double)(origBtnImgRect.Height * newWidthRate));
+        if (imgRect.Width > btnImgBounds.Width) {
+            double newWidthRate = (double)btnImgBounds.Width / imgRect.Width;
+            imgRect.Width = (int)Math.Round(imgRect.Width * newWidthRate);
+            imgRect.Height = (int)Math.Round(imgRect.Height * newWidthRate);
         }
 
         // Then shrink the target square to the image size in each axis so a small image is drawn at
         // native size rather than stretched; e.g. a 16x8 image in a 20 px square gives 16x8.
-        if (origBtnImgRect.Height < btnImgBounds.Height) {
-            btnImgBounds.Height = origBtnImgRect.Height;
+        if (imgRect.Height < btnImgBounds.Height) {
+            btnImgBounds.Height = imgRect.Height;
         }
 
-        if (origBtnImgRect.Width < btnImgBounds.Width) {
-            btnImgBounds.Width = origBtnImgRect.Width;
+        if (imgRect.Width < btnImgBounds.Width) {
+            btnImgBounds.Width = imgRect.Width;
         }
 
         btnImgBounds.X = colHeadRect.Right - btnImgBounds.Width - borderBounds.Right;
         // Vertical centering: header 24 high and button 16 gives Y offset 4.
-        btnImgBounds.Y = colHeadRect.Top + (int)((((colHeadRect.Height - btnImgBounds.Height) * 0.5)));
+        btnImgBounds.Y = colHeadRect.Top + (int)((colHeadRect.Height - btnImgBounds.Height) * 0.5);
 
         return btnImgBounds;
     }
 
-    protected override void Paint(System.Drawing.Graphics graphics, System.Drawing.Rectangle clipBounds, System.Drawing.Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, Object value, Object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts) {
+    protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, Object value, Object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts) {
         base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
 
         Rectangle btnImgBounds = this.GetButtonBounds();
@@ -102,7 +100,7 @@ public class DataGridViewColumnHeaderWithButtonCell : DataGridViewColumnHeaderCe
         GraphicsUnit btnImgUnit = GraphicsUnit.Pixel;
         RectangleF origBtnImgRect = this.m_btnImg.GetBounds(ref btnImgUnit);
 
-        graphics.DrawImage(this.m_btnImg, (RectangleF)btnImgBounds, origBtnImgRect, btnImgUnit);
+        graphics.DrawImage(this.m_btnImg, btnImgBounds, origBtnImgRect, btnImgUnit);
 
     }
 
@@ -125,7 +123,7 @@ public class DataGridViewColumnHeaderWithButtonCell : DataGridViewColumnHeaderCe
     protected override void OnMouseLeave(int rowIndex) {
         base.OnMouseLeave(rowIndex);
         this.DataGridView.Cursor = Cursors.Default;
-        this.m_tt.Active = false;
+        this.m_toolTip.Active = false;
         this.m_bMouseOnButton = false;
     }
 
@@ -141,16 +139,16 @@ public class DataGridViewColumnHeaderWithButtonCell : DataGridViewColumnHeaderCe
                 this.m_bMouseOnButton = true;
                 this.DataGridView.Cursor = Cursors.Hand;
                 // Tooltip text is set only when it differs, avoiding resetting it on each entry.
-                if (this.m_tt.GetToolTip(this.DataGridView) != this.m_sToolTipTitle) {
-                    this.m_tt.SetToolTip(this.DataGridView, this.m_sToolTipTitle);
+                if (this.m_toolTip.GetToolTip(this.DataGridView) != this.m_sToolTipTitle) {
+                    this.m_toolTip.SetToolTip(this.DataGridView, this.m_sToolTipTitle);
                 }
-                this.m_tt.Active = true;
+                this.m_toolTip.Active = true;
             }
         } else {
             if (this.m_bMouseOnButton) {
                 this.m_bMouseOnButton = false;
                 this.DataGridView.Cursor = Cursors.Default;
-                this.m_tt.Active = false;
+                this.m_toolTip.Active = false;
             }
         }
     }

@@ -18,7 +18,7 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
     /// <summary>
     /// ссылка на элемент подсказки
     /// </summary>
-    private ToolTip m_tt = new ToolTip();
+    private ToolTip m_toolTip = new ToolTip();
     /// <summary>
     /// флаг указателя стрелки мыши над кнопкой
     /// </summary>
@@ -30,7 +30,7 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
     {
         // The tooltip stays off until the pointer is over the button; OnMouseMove switches it on
         // and off.
-        m_tt.Active = false;
+        m_toolTip.Active = false;
     }
     /// <summary>
     /// Клонировать себя
@@ -96,13 +96,13 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
         // image in a 20 square fits its height first, giving 40x20, then its width, giving 20x10.
         if (imgBounds.Height > buttonArea.Height)
         {
-            double ratio = (double)buttonArea.Height / (double)imgBounds.Height;
+            double ratio = (double)buttonArea.Height / imgBounds.Height;
             imgBounds.Height = (int)Math.Round(imgBounds.Height * ratio);
             imgBounds.Width = (int)Math.Round(imgBounds.Width * ratio);
         }
         if (imgBounds.Width > buttonArea.Width)
         {
-            double ratio = (double)buttonArea.Width / (double)imgBounds.Width;
+            double ratio = (double)buttonArea.Width / imgBounds.Width;
             imgBounds.Width = (int)Math.Round(imgBounds.Width * ratio);
             imgBounds.Height = (int)Math.Round(imgBounds.Height * ratio);
         }
@@ -170,7 +170,7 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
         // Resets the state left by OnMouseMove when the pointer leaves without crossing the
         // button's edge first.
         this.DataGridView.Cursor = Cursors.Default;
-        m_tt.Active = false;
+        m_toolTip.Active = false;
         m_bMouseOnButton = false;
     }
     /// <summary>
@@ -192,11 +192,11 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
                 this.DataGridView.Cursor = Cursors.Hand;
                 // The tooltip is tied to the whole grid, so cells sharing a grid replace each
                 // other's text; it is reset only when the text differs.
-                if (m_tt.GetToolTip(this.DataGridView) != m_sToolTipTitle)
+                if (m_toolTip.GetToolTip(this.DataGridView) != m_sToolTipTitle)
                 {
-                    m_tt.SetToolTip(this.DataGridView, m_sToolTipTitle);
+                    m_toolTip.SetToolTip(this.DataGridView, m_sToolTipTitle);
                 }
-                m_tt.Active = true;
+                m_toolTip.Active = true;
             }
         }
         else
@@ -205,7 +205,7 @@ public class DataGridViewRowHeaderWithButtonCell : DataGridViewRowHeaderCell
             {
                 m_bMouseOnButton = false;
                 this.DataGridView.Cursor = Cursors.Default;
-                m_tt.Active = false;
+                m_toolTip.Active = false;
             }
         }
     }

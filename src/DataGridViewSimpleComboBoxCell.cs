@@ -103,8 +103,7 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
                             // so Value keeps the column's type.
                             if (kv.Key.GetType() == this.ValueType && kv.Value == formatted_string)
                             {
-                                object key = kv.Key;
-                                return key;
+                                return kv.Key;
                             }
                         }
                         return formattedValue;
@@ -174,10 +173,10 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
                         rect_cmb.Height -= 1;
                         Rectangle big_rect = new Rectangle(0, 0, rect_cmb.Width, rect_cmb.Height);
 
-                        Bitmap m_bitmap = new Bitmap(big_rect.Width, big_rect.Height);
-                        m_combo.DrawToBitmap(m_bitmap, big_rect);
-                        graphics.DrawImage(m_bitmap, rect_cmb);
-                        m_bitmap.Dispose();
+                        Bitmap bitmap = new Bitmap(big_rect.Width, big_rect.Height);
+                        m_combo.DrawToBitmap(bitmap, big_rect);
+                        graphics.DrawImage(bitmap, rect_cmb);
+                        bitmap.Dispose();
 
                     }
                 }
@@ -235,7 +234,7 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
     protected override void EventOnButtonClick()
     {
         // A second click on the button while the list is open only closes it.
-        if (m_DropDownList.Visible != false)
+        if (m_DropDownList.Visible)
         {
             m_DropDownList.Visible = false;
             return;
@@ -248,13 +247,13 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
         KeyedSet<object, string> set = null;
         if (DataSource is KeyedSet<object, string>)
         {
-            set = (DataSource as KeyedSet<object, string>);
+            set = DataSource as KeyedSet<object, string>;
             item_list = set.Values;
         }
         else if (DataSource is List<string>)
         {
 
-            item_list = (DataSource as List<string>);
+            item_list = DataSource as List<string>;
         }
         else
         {
@@ -279,11 +278,11 @@ public class DataGridViewSimpleComboBoxCell : DataGridViewTextBoxWithButtonCell
         // 18, so the row height is always even.
         list_box.ItemHeight = (int)(DataGridView.Font.Height * 0.5 + 3) * 2;
         list_box.Font = DataGridView.Font;
-        int delta_high = item_list.Count * list_box.ItemHeight;
+        int items_height = item_list.Count * list_box.ItemHeight;
         // Shows at least 200 pixels even near the grid's bottom edge, and no more than all items
         // need: 5 items at 18 pixels give 90.
-        int other_part = Math.Max(DataGridView.Bottom - cellDisplayRect.Bottom, 200);
-        list_box.Height = Math.Min(other_part, delta_high);
+        int max_height = Math.Max(DataGridView.Bottom - cellDisplayRect.Bottom, 200);
+        list_box.Height = Math.Min(max_height, items_height);
 
         list_box.SuspendLayout();
         list_box.DrawItem += delegate(object sender, DrawItemEventArgs e)

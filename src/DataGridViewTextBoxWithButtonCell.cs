@@ -14,7 +14,7 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
     /// One tooltip shared by every cell of every subclass, so only one tooltip is ever active at a
     /// time.
     /// </summary>
-    static ToolTip m_tt;
+    static ToolTip m_toolTip;
 
     protected string m_sToolTipTitle;
 
@@ -36,12 +36,12 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
 
         // The shared tooltip is created by the first cell constructed and then reused; each new
         // cell switches it off until the mouse reaches a button.
-        if (m_tt == null)
+        if (m_toolTip == null)
         {
-            m_tt = new ToolTip();
+            m_toolTip = new ToolTip();
         }
 
-        m_tt.Active = false;
+        m_toolTip.Active = false;
     }
 
     /// <summary>
@@ -55,23 +55,23 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
 
         try
         {
-            Rectangle rect1 = BorderWidths(advancedBorderStyle);
+            Rectangle borders = BorderWidths(advancedBorderStyle);
 
-            Rectangle rect2 = cellBounds;
+            Rectangle button = cellBounds;
 
-            rect2.Width -= rect1.Right + rect1.Left;
+            button.Width -= borders.Right + borders.Left;
 
-            rect2.Height -= rect1.Bottom + rect1.Top + 2;
+            button.Height -= borders.Bottom + borders.Top + 2;
 
-            rect2.Width = Math.Min(rect2.Width, rect2.Height);
+            button.Width = Math.Min(button.Width, button.Height);
 
-            rect2.Height = rect2.Width;
+            button.Height = button.Width;
 
-            rect2.X = cellBounds.Right - rect2.Width - rect1.Right - 2; ;
+            button.X = cellBounds.Right - button.Width - borders.Right - 2;
 
-            rect2.Y = cellBounds.Top + (int)(((float)(cellBounds.Height - rect2.Height)) * 0.5);
+            button.Y = cellBounds.Top + (int)((cellBounds.Height - button.Height) * 0.5);
 
-            return rect2;
+            return button;
         }
         catch { }
 
@@ -112,12 +112,12 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
 
                     // Mouse position is read from the cursor rather than from the event, and
                     // compared in grid client coordinates against the cell's display rectangle.
-                    Point PointOnDataGridViewControl = DataGridView.PointToClient(Control.MousePosition);
+                    Point mousePoint = DataGridView.PointToClient(Control.MousePosition);
 
-                    Rectangle RectCurButtonCell = DataGridView.GetCellDisplayRectangle(ColumnIndex, RowIndex, false);
+                    Rectangle cellRect = DataGridView.GetCellDisplayRectangle(ColumnIndex, RowIndex, false);
 
 
-                    if (GetButtonBounds(DataGridView.AdvancedCellBorderStyle, RectCurButtonCell).Contains(PointOnDataGridViewControl))
+                    if (GetButtonBounds(DataGridView.AdvancedCellBorderStyle, cellRect).Contains(mousePoint))
                     {
 
                         //ДЕЙСТВИЯ ПО НАЖАТИЮ НА КНОПКУ//
@@ -151,7 +151,7 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
             DataGridView.Cursor = m_SavedCursor;
         }
 
-        m_tt.Active = false;
+        m_toolTip.Active = false;
         m_bMouseOnButton = false;
     }
 
@@ -163,14 +163,14 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
         if (IsButtonVisible())
         {
 
-            Rectangle RectCurButtonCell = DataGridView.GetCellDisplayRectangle(ColumnIndex, RowIndex, false);
+            Rectangle cellRect = DataGridView.GetCellDisplayRectangle(ColumnIndex, RowIndex, false);
 
-            Rectangle RectCurSubBtnCell = GetButtonBounds(DataGridView.AdvancedCellBorderStyle, RectCurButtonCell);
+            Rectangle buttonRect = GetButtonBounds(DataGridView.AdvancedCellBorderStyle, cellRect);
 
 
-            Point PointOnDataGridViewControl = DataGridView.PointToClient(Control.MousePosition);
+            Point mousePoint = DataGridView.PointToClient(Control.MousePosition);
 
-            if (RectCurSubBtnCell.Contains(PointOnDataGridViewControl))
+            if (buttonRect.Contains(mousePoint))
             {
                 // State flag makes cursor and tooltip changes happen once on entry and once on
                 // exit, not on every move.
@@ -188,11 +188,11 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
                             DataGridView.Cursor = Cursors.Hand;
                         }
 
-                        if (m_tt.GetToolTip(DataGridView) != this.m_sToolTipTitle)
+                        if (m_toolTip.GetToolTip(DataGridView) != this.m_sToolTipTitle)
                         {
-                            m_tt.SetToolTip(DataGridView, this.m_sToolTipTitle);
+                            m_toolTip.SetToolTip(DataGridView, this.m_sToolTipTitle);
                         }
-                        m_tt.Active = true;
+                        m_toolTip.Active = true;
                     }
 
                 }
@@ -207,7 +207,7 @@ public abstract class DataGridViewTextBoxWithButtonCell : DataGridViewTextBoxCel
                     DataGridView.Cursor = m_SavedCursor;
                 }
 
-                m_tt.Active = false;
+                m_toolTip.Active = false;
             }
         }
     }

@@ -49,7 +49,7 @@ public class DataGridViewTextBoxWithButtonColumn : DataGridViewColumn
 	}
 
 
-	public System.Drawing.Image ButtonImage
+	public Image ButtonImage
 	{
 		get
 		{

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Windows.Forms.VisualStyles;
 using System.Drawing;
 
 /// <summary>
@@ -61,15 +60,15 @@ public class DataGridViewTextBoxWithImgButtonCell : DataGridViewTextBoxWithButto
         double scale;
         if (imgRect.Height > r.Height)
         {
-            scale = (double)r.Height / (double)imgRect.Height;
-            imgRect.Height = (int)System.Math.Round(((double)imgRect.Height) * scale);
-            imgRect.Width = (int)System.Math.Round(((double)imgRect.Width) * scale);
+            scale = (double)r.Height / imgRect.Height;
+            imgRect.Height = (int)Math.Round(imgRect.Height * scale);
+            imgRect.Width = (int)Math.Round(imgRect.Width * scale);
         }
         if (imgRect.Width > r.Width)
         {
-            scale = (double)r.Width / (double)imgRect.Width;
-            imgRect.Width = (int)System.Math.Round(((double)imgRect.Width) * scale);
-            imgRect.Height = (int)System.Math.Round(((double)imgRect.Height) * scale);
+            scale = (double)r.Width / imgRect.Width;
+            imgRect.Width = (int)Math.Round(imgRect.Width * scale);
+            imgRect.Height = (int)Math.Round(imgRect.Height * scale);
         }
 
         // After the image fits, the button is reduced to the image size in each axis.

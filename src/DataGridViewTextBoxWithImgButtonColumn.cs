@@ -84,11 +84,11 @@ public class DataGridViewTextBoxWithImgButtonColumn : DataGridViewColumn
                 {
                     // Cells in this column may be of another type, so the cast can fail and those
                     // cells are skipped.
-                    DataGridViewTextBoxWithImgButtonCell textBoxWihButtonCell = 
+                    DataGridViewTextBoxWithImgButtonCell textBoxWithButtonCell = 
                         row.Cells[this.Index] as DataGridViewTextBoxWithImgButtonCell;
-                    if (textBoxWihButtonCell != null)
+                    if (textBoxWithButtonCell != null)
                     {
-                        textBoxWihButtonCell.ButtonImage = value;
+                        textBoxWithButtonCell.ButtonImage = value;
                     }
                 }
             }
@@ -125,11 +125,11 @@ public class DataGridViewTextBoxWithImgButtonColumn : DataGridViewColumn
                 // Iterate through the cells in the column.
                 foreach (DataGridViewRow row in this.DataGridView.Rows)
                 {
-                    DataGridViewTextBoxWithImgButtonCell textBoxWihButtonCell = 
+                    DataGridViewTextBoxWithImgButtonCell textBoxWithButtonCell = 
                         row.Cells[this.Index] as DataGridViewTextBoxWithImgButtonCell;
-                    if (textBoxWihButtonCell != null)
+                    if (textBoxWithButtonCell != null)
                     {
-                        textBoxWihButtonCell.ButtonToolTipTitle = value;
+                        textBoxWithButtonCell.ButtonToolTipTitle = value;
                     }
                 }
             }

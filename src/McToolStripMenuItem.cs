@@ -14,16 +14,16 @@ public class McToolStripMenuItem : ToolStripMenuItem
             Rectangle r = e.ClipRectangle;
             r.X += 3;
             r.Width -= 4;
-            SolidBrush b = new SolidBrush(this.ForeColor);
+            SolidBrush brush = new SolidBrush(this.ForeColor);
             if (this.Selected)
             {
                 e.Graphics.FillRectangle(SystemBrushes.Highlight, r);
-                b.Dispose();
-                b = new SolidBrush(Color.White);
+                brush.Dispose();
+                brush = new SolidBrush(Color.White);
             }
             // Any drawing exception is swallowed, leaving the item unpainted for this pass.
-            e.Graphics.DrawString(Text, Font, b, r);
-            b.Dispose();
+            e.Graphics.DrawString(Text, Font, brush, r);
+            brush.Dispose();
 
         }
         catch
