@@ -83,7 +83,7 @@ public class FrameCommandsTests : IDisposable
     {
         int axes = drawing.Objects<McAxisEntity>().Count;
         Drawing.Answer("*", "0,-20000,0");
-        Commands.CommandCreatedSections();
+        Commands.CommandColumnSection();
         Assert.True(drawing.Objects<McAxisEntity>().Count > axes);
         Assert.NotEmpty(drawing.Objects<McSymbolVS>());
         Assert.NotEmpty(drawing.Objects<McNoteKnot>());
@@ -99,7 +99,7 @@ public class FrameCommandsTests : IDisposable
     {
         int count = drawing.All.Length;
         Drawing.Answer("*", "");
-        Assert.Throws<Exception>(() => Commands.CommandCreatedSections());
+        Assert.Throws<Exception>(() => Commands.CommandColumnSection());
         Assert.Equal(count, drawing.All.Length);
     }
 }

@@ -15,16 +15,16 @@ namespace Reinforcements.Frame {
             Frame plan = new Frame(selectedObjects);
             plan.SetPositionsForAll();
             PartList partList = new PartList(plan, silent);
-            // The long constant selects the report table template; ListOfPartsByLevel differs only
-            // in this value.
-            partList.ReportTable(5653266097378327029L, silent);
+            // The constant selects the report table template; ListOfPartsByLevel differs only in
+            // this value.
+            partList.ReportTable(PartList.ListOfPartsTableTemplateId, silent);
         }
 
         internal static void ListOfPartsByLevel(McObjectId[] selectedObjects, bool silent) {
             Frame plan = new Frame(selectedObjects);
             plan.SetPositionsForAll();
             PartList partList = new PartList(plan, silent);
-            partList.ReportTable(4830407329910390816L, silent);
+            partList.ReportTable(PartList.ListOfPartsByLevelTableTemplateId, silent);
         }
 
         /// <summary>
@@ -95,10 +95,9 @@ namespace Reinforcements.Frame {
         /// </summary>
         internal static void MarkColumns(McObjectId[] selectedObjects) {
             Frame plan = new Frame(selectedObjects);
-            foreach (ColumnInsert columnInsert in plan.СolumnInserts) {
+            foreach (ColumnInsert columnInsert in plan.ColumnInserts) {
                 string mark = columnInsert.RfPosition;
-                // Note offsets are 10 by 10 from the column origin.
-                Utils.CreatePositionNote(mark, columnInsert.PntOrigin, 10, 10);
+                Utils.CreatePositionNote(mark, columnInsert.PntOrigin, Utils.DefaultPositionNoteRightOffset, Utils.DefaultPositionNoteTopOffset);
             }
         }
 
@@ -123,12 +122,8 @@ namespace Reinforcements.Frame {
             DetailDrawing(selectedObjects, true);
         }
 
-        /// <summary>
-        /// The method name differs from the command name; the command registered is
-        /// RfColumnSection.
-        /// </summary>
         [CommandMethod("RfColumnSection", CommandFlags.Session)]
-        public static void CommandCreatedSections() {
+        public static void CommandColumnSection() {
             McObjectId[] selectedObjects = Utils.SelectObjects("Выберите планы каркаса");
             if (selectedObjects.Length == 0) return;
             Point3d pntForSection = Utils.GetPoint("Укажите точку вставки сечения");

@@ -12,17 +12,17 @@ namespace Reinforcements.Frame {
         public static McObjectId CreatePart(String uid, String dbMark) {
             try{
                 long id = long.Parse(uid, System.Globalization.NumberStyles.HexNumber);
-                McParametricObject reinforcementInDocument = new McParametricObject();
-                reinforcementInDocument.Initialize(id);
-                reinforcementInDocument.PlaceObject(McEntity.PlaceFlags.AddToDocument |
-                                                    McEntity.PlaceFlags.AddToCurrentView);
-                McObjectId foundJointInDocument = reinforcementInDocument.ID;
+                McParametricObject partInDocument = new McParametricObject();
+                partInDocument.Initialize(id);
+                partInDocument.PlaceObject(McEntity.PlaceFlags.AddToDocument |
+                                           McEntity.PlaceFlags.AddToCurrentView);
+                McObjectId partId = partInDocument.ID;
 
-                Utils.SetProperty(foundJointInDocument, "dbMark", dbMark);
+                Utils.SetProperty(partId, "dbMark", dbMark);
                 // The position is initialized to the same value as the database mark.
-                Utils.SetProperty(foundJointInDocument, "rfPosition", dbMark);
+                Utils.SetProperty(partId, "rfPosition", dbMark);
 
-                return foundJointInDocument;
+                return partId;
             }  catch (FormatException e) {
                 PlatformOperations.WriteLine("Ошибка формата UID создаваемой детали:" + e.Message);
                 return new McObjectId();

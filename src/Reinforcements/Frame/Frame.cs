@@ -3,12 +3,10 @@ using Multicad.DatabaseServices;
 using Multicad.Geometry;
 using Multicad.Symbols;
 using Multicad.AplicationServices;
-using SysCollect = System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Windows.Forms;
 
 namespace Reinforcements.Frame
@@ -48,7 +46,6 @@ namespace Reinforcements.Frame
 		{
 			if (selectedObjects.Length == 0) { return; }
 			Stopwatch stop = Stopwatch.StartNew();
-			int k = 0;
 			foreach (McObjectId objectId in selectedObjects)
 			{
 				McObject mcObject = objectId.GetObject();
@@ -64,7 +61,6 @@ namespace Reinforcements.Frame
 				// Находит в чертеже все составные элементы конструкции
 				if (mcObject != null && FrameElementInsert.IsAFrameElement(objectId))
 					AddElement(objectId);
-				k++;
 			}
 			stop.Stop();
 			PlatformOperations.WriteLine(PlatformOperations.DebugMessageWriteMedia.Debug, "Время получения объектов {0}", stop.ElapsedMilliseconds);
@@ -79,7 +75,7 @@ namespace Reinforcements.Frame
 			{
 				Stopwatch stop = Stopwatch.StartNew();
 				ColumnInsert columnInsert = new ColumnInsert(objectId);
-				СolumnInserts.Add(columnInsert);
+				ColumnInserts.Add(columnInsert);
                 stop.Stop();
                 // Only creations slower than 2 ms are logged, to keep debug output short.
                 if (stop.ElapsedMilliseconds > 2)
@@ -113,7 +109,7 @@ namespace Reinforcements.Frame
 		private void CreateListOfConnections()
 		{
 			List<FrameElementInsert> frameElementInserts = new List<FrameElementInsert>();
-			foreach (ColumnInsert columnInsert in СolumnInserts)
+			foreach (ColumnInsert columnInsert in ColumnInserts)
 				frameElementInserts.Add(columnInsert);
 			foreach (BeamInsert beamInsert in FrameElements)
 				frameElementInserts.Add(beamInsert);
@@ -243,7 +239,7 @@ namespace Reinforcements.Frame
 				}
 				foreach (Section section in emptyAxes)
 					Sections.Remove(section.Name);
-				foreach (ColumnInsert columnInsert in СolumnInserts)
+				foreach (ColumnInsert columnInsert in ColumnInserts)
 				{
 					if (columnInsert.AxisNumber == 0)
 						PlatformOperations.WriteLine("Колонна {0} в {1} не попадает на цифровую ось. Номер позиции колонны не может быть корректно назначен",
@@ -254,8 +250,8 @@ namespace Reinforcements.Frame
                     // mirrored insert. It is mirrored back about the line through its origin along
                     // VecDirection and reported as an error. This runs for every column, whatever
                     // its axis number.
-                    var CrossZ = bb.Direction1.CrossProduct(bb.Direction2).Z;
-                    if (CrossZ < 0)
+                    var crossZ = bb.Direction1.CrossProduct(bb.Direction2).Z;
+                    if (crossZ < 0)
                     {
                         entity.DbEntity.Transform(Matrix3d.Mirroring(new Line3d(columnInsert.PntOrigin, columnInsert.VecDirection)));
                         PlatformOperations.WriteLine("ОШИБКА: Элемент отзеркален {0} {1}", columnInsert.RfPosition, columnInsert.PntOrigin);
@@ -323,15 +319,15 @@ namespace Reinforcements.Frame
 			// Атрибут «Обозначение» ГП
 			string leftDesignation = leftColumnInsert.First().Designation;
 			string rightDesignation = rightColumnInsert.First().Designation;
-			int comparibleResult = leftDesignation.CompareTo(rightDesignation);
-			if (comparibleResult != 0)
-				return comparibleResult;
+			int compareResult = leftDesignation.CompareTo(rightDesignation);
+			if (compareResult != 0)
+				return compareResult;
 			// Атрибут «Группа РП» ГП 
 			string leftRfName = leftColumnInsert.First().RfName;
 			string rightRfName = rightColumnInsert.First().RfName;
-			comparibleResult = leftRfName.CompareTo(rightRfName);
-			if (comparibleResult != 0)
-				return comparibleResult;
+			compareResult = leftRfName.CompareTo(rightRfName);
+			if (compareResult != 0)
+				return compareResult;
 			// Глубинный атрибут «Смещение»
 			List<FrameElementConnection> leftConnections = Connections.ConnectionsOf(leftColumnInsert);
 			List<FrameElementConnection> rightConnections = Connections.ConnectionsOf(rightColumnInsert);
@@ -343,9 +339,9 @@ namespace Reinforcements.Frame
 				return -1;
 			for (int i = 0; i < leftConnections.Count; i++)
 			{
-				int connectionsComparibleResult = FrameElementComparer.FrameElementConnectionCompare(leftConnections[i], rightConnections[i]);
-				if (connectionsComparibleResult != 0)
-					return connectionsComparibleResult;
+				int connectionsCompareResult = FrameElementComparer.FrameElementConnectionCompare(leftConnections[i], rightConnections[i]);
+				if (connectionsCompareResult != 0)
+					return connectionsCompareResult;
 			}
 			// Различий не найдено
 			return 0;
@@ -353,31 +349,31 @@ namespace Reinforcements.Frame
 		/// <summary>Создаем список колонн</summary>
 		private void SetColumnNumbers()
 		{
-			ColumnNumbers = new ElementsGroup<int, ColumnInsert>(СolumnInserts, FrameElementComparer.CompareColumnsByNumber);
-			int fruitBowlNumber = 1;
+			ColumnNumbers = new ElementsGroup<int, ColumnInsert>(ColumnInserts, FrameElementComparer.CompareColumnsByNumber);
+			int groupNumber = 1;
 			// Group tags are 1-based and follow the group order.
-			foreach (var fruitBowl in ColumnNumbers)
+			foreach (var group in ColumnNumbers)
 			{
-				fruitBowl.Tag = fruitBowlNumber;
-				fruitBowlNumber++;
+				group.Tag = groupNumber;
+				groupNumber++;
 			}
 			Stopwatch stop = Stopwatch.StartNew();
-			foreach (var compoundPositionAndfruitBowl in ColumnNumbers)
-				foreach (var columnInsert in compoundPositionAndfruitBowl)
-					columnInsert.ColumnNumber = compoundPositionAndfruitBowl.Tag;
+			foreach (var group in ColumnNumbers)
+				foreach (var columnInsert in group)
+					columnInsert.ColumnNumber = group.Tag;
 			stop.Stop();
 			PlatformOperations.WriteLine(PlatformOperations.DebugMessageWriteMedia.Debug, "Время назначения номеров колонн в объекты {0}", stop.ElapsedMilliseconds);
 		}
 		///  <summary>Создаем формируем вспомогательные структуры колонн</summary>
 		private void SetColumnInstances()
 		{
-			var ReferencedColumnNumbers = new ElementsGroup<int, ColumnInsert>(СolumnInserts, FrameElementComparer.CompareColumnsByInsert);
+			var insertGroups = new ElementsGroup<int, ColumnInsert>(ColumnInserts, FrameElementComparer.CompareColumnsByInsert);
 			// Each group of matching inserts becomes one Column.
-			foreach (var fruitBowl in ReferencedColumnNumbers)
+			foreach (var group in insertGroups)
 			{
 				Column column = new Column();
-				Сolumns.Add(column);
-				foreach (var columnInsert in fruitBowl)
+				Columns.Add(column);
+				foreach (var columnInsert in group)
 					column.Add(columnInsert);
 			}
 		}
@@ -385,38 +381,38 @@ namespace Reinforcements.Frame
 		private void SetColumnVerticalPositions()
 		{
 			Stopwatch stop = Stopwatch.StartNew();
-			ColumnVerticalPositions = new ElementsGroup<CompoundPosition, Column>(Сolumns, FrameElementComparer.CompareColumnsFromBottomToTop);
+			ColumnVerticalPositions = new ElementsGroup<CompoundPosition, Column>(Columns, FrameElementComparer.CompareColumnsFromBottomToTop);
 			int columnNumber = 0;
-			int column = 0;
+			int floor = 0;
 			int lastColumnNumber = -1;
-			foreach (var fruitBowl in ColumnVerticalPositions)
+			foreach (var group in ColumnVerticalPositions)
 			{
-				Column first = fruitBowl.Elements[0];
+				Column first = group.Elements[0];
 				// A new PrefixNumber starts whenever ColumnNumber changes from the previous group.
 				// Groups of one column must follow each other, or that column gets several prefix
 				// numbers.
 				if (first.ColumnNumber != lastColumnNumber)
 				{
 					columnNumber++;
-					column = 0;
+					floor = 0;
 					lastColumnNumber = first.ColumnNumber;
 				}
 				// Number accumulates the level count of every group in the same column. For
 				// example, groups with 2 and then 3 levels get Number 2 and then 5, and Floor
 				// stores that running value.
 				foreach (string unused in first.Levels.Keys)
-					column++;
+					floor++;
 				var newCompoundPosition = new CompoundPosition
 				{
 					Prefix = CompoundPosition.PrefixForType(first.First().StrTheType),
 					PrefixNumber = columnNumber,
-					Number = column
+					Number = floor
 				};
-				fruitBowl.Tag = newCompoundPosition;
-				foreach (Column elements in fruitBowl)
+				group.Tag = newCompoundPosition;
+				foreach (Column column in group)
 				{
-					elements.Floor = column;
-					elements.Position = newCompoundPosition;
+					column.Floor = floor;
+					column.Position = newCompoundPosition;
 				}
 			}
 			stop.Stop();
@@ -428,7 +424,7 @@ namespace Reinforcements.Frame
 		{
 			// Columns equal by designation, RfName and connections share one group. Its tag is the
 			// smallest Position among them, which drives the Sort below.
-			ColumnPositions = new ElementsGroup<CompoundPosition, Column>(Сolumns, CompareColumnsByPosition);
+			ColumnPositions = new ElementsGroup<CompoundPosition, Column>(Columns, CompareColumnsByPosition);
 			foreach (var tagAndColumns in ColumnPositions)
 			{
 				CompoundPosition minimalCompoundPosition = null;
@@ -443,24 +439,24 @@ namespace Reinforcements.Frame
 			ColumnPositions.Sort();
 			int columnNumber = 0;
 			int lastColumnNumber = -1;
-			foreach (var fruitBowl in ColumnPositions)
+			foreach (var group in ColumnPositions)
 			{
-				if (lastColumnNumber != fruitBowl.Tag.PrefixNumber)
+				if (lastColumnNumber != group.Tag.PrefixNumber)
 				{
-					lastColumnNumber = fruitBowl.Tag.PrefixNumber;
+					lastColumnNumber = group.Tag.PrefixNumber;
 					columnNumber++;
 				}
 				CompoundPosition newCompoundPosition = new CompoundPosition
 				{
-					Prefix = CompoundPosition.PrefixForType(fruitBowl.Elements[0].First().StrTheType),
+					Prefix = CompoundPosition.PrefixForType(group.Elements[0].First().StrTheType),
 					PrefixNumber = columnNumber,
-					Number = fruitBowl.Elements[0].Floor
+					Number = group.Elements[0].Floor
 				};
-				foreach (Column element in fruitBowl)
+				foreach (Column column in group)
 				{
-					element.Position = newCompoundPosition;
+					column.Position = newCompoundPosition;
 				}
-				fruitBowl.Tag = newCompoundPosition;
+				group.Tag = newCompoundPosition;
 			}
 		}
 		#endregion
@@ -469,12 +465,12 @@ namespace Reinforcements.Frame
 		{
 			string russianAlphabet = "абвгдежзиклмнопрстуфхцчшщыэюя";
 			char[] additionalPartLetters = russianAlphabet.ToCharArray();
-			int lastAdditionalPartLetters = 0;
+			int nextLetterIndex = 0;
 			// The sort must come before grouping, because subgroups are numbered in the order they
 			// come.
 			FrameElements.Sort(FrameElementComparer.CompareBeamsByPositionAndLevel);
 			BeamsGroup beamsGroup = new BeamsGroup(FrameElements);
-			int rfBeamName = 0;
+			int beamNumber = 0;
 			BeamInsert lastBeamInsert = null;
 			string currentFirstPrefix = string.Empty;
 			foreach (BeamsGroup.Subgroup beamsGroupSubgroup in beamsGroup)
@@ -486,41 +482,41 @@ namespace Reinforcements.Frame
 				// keeping each type together.
 				if (currentFirstPrefix != firstPrefix)
 				{
-					rfBeamName = 0;
+					beamNumber = 0;
 					currentFirstPrefix = firstPrefix;
 				}
 				// lastBeamInsert is null on the first pass, so the first subgroup always opens a
 				// new name. A new name restarts the letter suffixes.
 				if (FrameElementComparer.CompareBeamsByTypeRfName(lastBeamInsert, beamInsert) != 0)
 				{
-					rfBeamName++;
-					lastAdditionalPartLetters = 0;
+					beamNumber++;
+					nextLetterIndex = 0;
 					// Beams with parts and diaphragms with additional parts get the first letter
 					// as suffix. Later subgroups with the same name but different additional parts
 					// take the following letters.
 					if (beamInsert.NumParts != 0 && beamInsert.IsABeam())
 					{
-						suffix = additionalPartLetters[lastAdditionalPartLetters].ToString();
-						lastAdditionalPartLetters++;
+						suffix = additionalPartLetters[nextLetterIndex].ToString();
+						nextLetterIndex++;
 					}
 					if (beamInsert.IsADiafragm() && beamInsert.NumAddParts != 0)
 					{
-						suffix = additionalPartLetters[lastAdditionalPartLetters].ToString();
-						lastAdditionalPartLetters++;
+						suffix = additionalPartLetters[nextLetterIndex].ToString();
+						nextLetterIndex++;
 					}
 				}
 				else if (FrameElementComparer.CompareBeamsByAddParts(beamInsert, lastBeamInsert) != 0)
 				{
 					if (beamInsert.NumParts != 0 && beamInsert.IsABeam())
-						suffix = additionalPartLetters[lastAdditionalPartLetters].ToString();
+						suffix = additionalPartLetters[nextLetterIndex].ToString();
 					if (beamInsert.IsADiafragm() && beamInsert.NumAddParts != 0)
-						suffix = additionalPartLetters[lastAdditionalPartLetters].ToString();
-					lastAdditionalPartLetters++;
+						suffix = additionalPartLetters[nextLetterIndex].ToString();
+					nextLetterIndex++;
 				}
 				CompoundPosition compoundPosition = new CompoundPosition
 				{
 					Prefix = CompoundPosition.PrefixForType(firstPrefix),
-					Number = rfBeamName,
+					Number = beamNumber,
 					Suffix = suffix
 				};
 				Beams.Add(compoundPosition, beamsGroupSubgroup.Beams);
@@ -552,19 +548,19 @@ namespace Reinforcements.Frame
 			// This needs SetPositionsForAll to have filled ColumnPositions and Beams. Without
 			// overrideExisting, only elements with a null or empty RfPosition receive the computed
 			// position.
-			foreach (var fruitBowl in ColumnPositions)
-				foreach (var column in fruitBowl)
+			foreach (var group in ColumnPositions)
+				foreach (var column in group)
 					foreach (ColumnInsert element in column)
 						// Исключаем явно назначенные позиции, если не позволяет флаг
 						if (overrideExisting)
 						{
-							element.Position = fruitBowl.Tag;
-							element.RfPosition = fruitBowl.Tag.ToString();
+							element.Position = group.Tag;
+							element.RfPosition = group.Tag.ToString();
 						}
 						else if (element.RfPosition == null || element.RfPosition == "")
 					{
-							element.Position = fruitBowl.Tag;
-							element.RfPosition = fruitBowl.Tag.ToString();
+							element.Position = group.Tag;
+							element.RfPosition = group.Tag.ToString();
 						}
 
 			stop.Stop();

@@ -24,7 +24,7 @@ namespace Reinforcements.Frame {
 
         public FrameAddPartsCreator(Frame frame) {
             roundedPartPoints = new Dictionary<Point3d, List<PartInsert>>();
-            СolumnInserts = frame.СolumnInserts;
+            ColumnInserts = frame.ColumnInserts;
             FrameElements = frame.FrameElements;
             ColumnVerticalPositions = frame.ColumnVerticalPositions;
             Connections = frame.Connections;
@@ -87,27 +87,27 @@ namespace Reinforcements.Frame {
         public void AddParts() {
             // The reader is created lazily once and reused on later calls.
             if (partParamReader == null) partParamReader = new PartParamReader();
-            if (СolumnInserts.Count == 0 && FrameElements.Count == 0) return;
+            if (ColumnInserts.Count == 0 && FrameElements.Count == 0) return;
             List<FrameElementConnection> newConnections = new List<FrameElementConnection>();
-            Column columnOfFirstFloor = new Column();
+            Column lowerColumn = new Column();
             int lastColumnNumber = -1;
             // Relies on positions being enumerated with all floors of one column consecutive and
             // ordered bottom to top; each floor is then joined to the one below it.
             foreach (CompoundPosition position in ColumnVerticalPositions.Keys) {
                 Column column = ColumnVerticalPositions[position][0];
                 if (column.ColumnNumber != lastColumnNumber) {
-                    columnOfFirstFloor = column;
+                    lowerColumn = column;
                     lastColumnNumber = column.ColumnNumber;
                     continue;
                 }
                 // The lower segment gets a column above it, so it is no longer the top.
-                columnOfFirstFloor.IsTop = false;
-                FrameElementConnection newConnection = new FrameElementConnection(columnOfFirstFloor.First(), column.First());
+                lowerColumn.IsTop = false;
+                FrameElementConnection newConnection = new FrameElementConnection(lowerColumn.First(), column.First());
                 newConnections.Add(newConnection);
-                columnOfFirstFloor = column;
+                lowerColumn = column;
             }
-            foreach (FrameElementConnection oldStyleConnection in newConnections) {
-                FigureOutAdditionalParts(oldStyleConnection);
+            foreach (FrameElementConnection newConnection in newConnections) {
+                FigureOutAdditionalParts(newConnection);
             }
             foreach (FrameElementConnection connection in Connections) {
                 // Connections whose child is itself a part are skipped.

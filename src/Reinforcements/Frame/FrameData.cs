@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Diagnostics;
 using Multicad.Geometry;
 using Multicad.DatabaseServices;
 using Multicad.Symbols.Tables;
-using Reinforcements.Frame;
 
 namespace Reinforcements.Frame
 {
@@ -18,9 +16,9 @@ namespace Reinforcements.Frame
         /// <summary>
         /// Колонны
         /// </summary>
-        internal List<ColumnInsert> СolumnInserts { get; set; }
+        internal List<ColumnInsert> ColumnInserts { get; set; }
 
-        internal List<Column> Сolumns { get; set; }
+        internal List<Column> Columns { get; set; }
 
         /// <summary>
         /// Балки
@@ -56,14 +54,14 @@ namespace Reinforcements.Frame
 
 
         /// <summary>
-        /// Балки гиперкуба, соответствующие выбраным ранее
+        /// Балки по позициям
         /// </summary>
         internal Dictionary<CompoundPosition, List<BeamInsert>> Beams { get; set; }
 
 
 
         /// <summary>
-        /// Все элементы каркаса
+        /// Детали
         /// </summary>
         internal List<PartInsert> Parts { get; set; }
 
@@ -71,10 +69,10 @@ namespace Reinforcements.Frame
 
         public FrameData()
         {
-            СolumnInserts = new List<ColumnInsert>();
+            ColumnInserts = new List<ColumnInsert>();
             FrameElements = new List<BeamInsert>();
             Connections = new FrameElementConnectionCollection();
-            Сolumns = new List<Column>();
+            Columns = new List<Column>();
 
             Beams = new Dictionary<CompoundPosition, List<BeamInsert>>();
 
@@ -109,7 +107,7 @@ namespace Reinforcements.Frame
 
             //Положения колонн по вертикалям
             this.ColumnVerticalPositions = frame.ColumnVerticalPositions;
-            this.Сolumns = frame.Сolumns;
+            this.Columns = frame.Columns;
             this.Connections = frame.Connections;
 
             #endregion
@@ -135,7 +133,7 @@ namespace Reinforcements.Frame
             // Starts below any column number, so the first storey always starts a new column.
             int currentNumber = -1;
             Column prevColumn = new Column();
-            bool AllEqual = true;
+            bool allEqual = true;
 
 
             foreach (ElementsGroup<CompoundPosition, Column>.Subgroup subgroup in this.ColumnVerticalPositions)
@@ -167,7 +165,7 @@ namespace Reinforcements.Frame
                             break;
                         }
 
-                        AllEqual = false;
+                        allEqual = false;
 
                         PlatformOperations.WriteLine("\t\tСтыки колоннны: {0} ({1}): '{2}' и {3} ({4}): '{5}' - не совпадают",
                             prevColumn.First().RfPosition, prevLevelStr, prevColumn.First().DbUpperJoint,
@@ -196,7 +194,7 @@ namespace Reinforcements.Frame
        
             }
 
-            if (AllEqual)
+            if (allEqual)
                 PlatformOperations.WriteLine("Все стыки колонн совпадают");
         }   
 
@@ -207,26 +205,11 @@ namespace Reinforcements.Frame
         /// </summary>
         private void CalculateColumnLoads()
         {
-            Stopwatch sw = Stopwatch.StartNew();
-
-            columnVerticalLoads = new ElementsGroup<CompoundPosition, Column>(Сolumns, (x, y) => FrameElementComparer.CompareColumnsFromTopToBottom(x, y));
-
-            int curNumber = 0;
-            int prevNumber = -1;
+            columnVerticalLoads = new ElementsGroup<CompoundPosition, Column>(Columns, FrameElementComparer.CompareColumnsFromTopToBottom);
 
             foreach (ElementsGroup<CompoundPosition, Column>.Subgroup subgroup in columnVerticalLoads)
             {
                 Column column = subgroup.Elements[0];
-
-                if (column.ColumnNumber != prevNumber)
-                {
-                    curNumber = column.ColumnNumber;
-                    curNumber = 1;
-                }
-                else
-                {
-                    curNumber++;
-                }
 
                 column.BeamLoad = 0;
                 foreach (FrameElementConnection connection in Connections.ConnectionsOf(column))
@@ -294,16 +277,14 @@ namespace Reinforcements.Frame
 
 
                 int index = 0;
-                foreach (double d in tempLevels)
+                foreach (double value in tempLevels)
                 {
-                    double value = (double) d;
-
                     string currentLevel = String.Empty;
-                    foreach (string strl in column.Levels.Keys)
+                    foreach (string levelName in column.Levels.Keys)
                     {
-                        if (column.Levels[strl] == value)
+                        if (column.Levels[levelName] == value)
                         {
-                            currentLevel = strl;
+                            currentLevel = levelName;
                             break;
                         }
                     }
@@ -401,7 +382,7 @@ namespace Reinforcements.Frame
         /// </summary>
         public void PrintColumnLoads(bool updateTotalColumnLoad, bool silent)
         {
-            if (Сolumns.Count == 0)
+            if (Columns.Count == 0)
                 return;
 
 
@@ -452,17 +433,14 @@ namespace Reinforcements.Frame
 
 
 
-                int index = 0;
-                foreach (double d in tempLevels)
+                foreach (double value in tempLevels)
                 {
-                    double value = (double)d;
-
                     string currentLevel = String.Empty;
-                    foreach (string strl in column.Levels.Keys)
+                    foreach (string levelName in column.Levels.Keys)
                     {
-                        if (column.Levels[strl] == value)
+                        if (column.Levels[levelName] == value)
                         {
-                            currentLevel = strl;
+                            currentLevel = levelName;
                             break;
                         }
                     }
@@ -482,12 +460,8 @@ namespace Reinforcements.Frame
                         {
                             BeamInsert beam = (BeamInsert)connection.ChildElement;
 
-                            foreach (double level in connection.ChildElement.Levels.Values)
+                            foreach (double yDistance in connection.ChildElement.Levels.Values)
                             {
-                                
-
-                                double yDistance = (double)level;
-
                                 if (!beamLoads.ContainsKey(yDistance))
                                 {
                                     beamLoads.Add(yDistance, 0.0);
@@ -502,10 +476,8 @@ namespace Reinforcements.Frame
 
                     }
 
-                    foreach (double yDistance in beamLoads.Keys)
+                    foreach (double load in beamLoads.Keys)
                     {
-                        double load = (double) yDistance;
-
                         PlatformOperations.WriteLine("0; {0}; 0; {1}", Math.Round(load / 1000, 3),
 
                             beamLoads[load]);
@@ -514,8 +486,6 @@ namespace Reinforcements.Frame
 
                     PlatformOperations.WriteLine("{0}; {1}; {2}; {3}", column.ColumnNumber.ToString(),
                        Math.Round(value / 1000, 3), column.First().Mass / 1000 , currentTotalLoad);
-
-                    index++;
                 }
 
 

@@ -57,7 +57,7 @@ namespace Reinforcements.Frame
 
         public FrameElementConnection(FrameElementInsert parent, FrameElementInsert child)
         {
-            Сreate(parent, child, parent.PntOrigin);
+            Create(parent, child, parent.PntOrigin);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Reinforcements.Frame
         /// <param name="child">Дочерний элемент</param>
         public FrameElementConnection(FrameElementInsert parent, FrameElementInsert child, Point3d connectionPoint)
         {
-            Сreate(parent, child, connectionPoint);
+            Create(parent, child, connectionPoint);
         }
 
   
@@ -115,7 +115,7 @@ namespace Reinforcements.Frame
         /// <summary>
         /// Direction stays Free unless the child is a beam or a part.
         /// </summary>
-        private void Сreate(FrameElementInsert parent, FrameElementInsert child, Point3d connectionPoint)
+        private void Create(FrameElementInsert parent, FrameElementInsert child, Point3d connectionPoint)
         {
             _parentElement = parent;
             _childElement = child;
@@ -133,8 +133,7 @@ namespace Reinforcements.Frame
                 if (beamDirectionPoint == connectionPoint)
                 {
 
-                    BeamInsert tempBeam = (BeamInsert)child;
-                    beamDirectionPoint = tempBeam.PntEnd;
+                    beamDirectionPoint = ((BeamInsert)child).PntEnd;
 
                 }
 
@@ -336,9 +335,7 @@ namespace Reinforcements.Frame
 
                             if (column != null && column.IsTop)
                             {
-                                double parentDistanceFromLevel = ChildElement.YDistanceFromLevel;
-
-                                partPlacementList.AddRange(CalculateIndividualPartPlacement(partParam, strLevel, parentDistanceFromLevel));
+                                partPlacementList.AddRange(CalculateIndividualPartPlacement(partParam, strLevel, ChildElement.YDistanceFromLevel));
                             }
                         }
                     }
@@ -420,8 +417,7 @@ namespace Reinforcements.Frame
 
                 // Example: offset 100, parent distance 0, step 200 and three parts give heights
                 // 100, 300 and 500.
-                double distanceFromLevel = partParam.DistanceFromOrigin + parentDistanceFromLevel + i * partParam.StepParts;
-                part.YDistanceFromLevel = distanceFromLevel;
+                part.YDistanceFromLevel = partParam.DistanceFromOrigin + parentDistanceFromLevel + i * partParam.StepParts;
 
 
 

@@ -48,18 +48,18 @@ namespace Reinforcements.Frame
                 else
                 if (frameElement is ColumnInsert)
                 {
-                    ColumnInsert request = (ColumnInsert)frameElement;
+                    ColumnInsert column = (ColumnInsert)frameElement;
 
-                    AddToRoundedConnectionPoints(request.PntOrigin, request);
+                    AddToRoundedConnectionPoints(column.PntOrigin, column);
 
                 }
                 else
                 if (frameElement is PartInsert)
                 {
 
-                    PartInsert request = (PartInsert)frameElement;
+                    PartInsert part = (PartInsert)frameElement;
 
-                    AddToRoundedConnectionPoints(request.PntOrigin, request);
+                    AddToRoundedConnectionPoints(part.PntOrigin, part);
 
                 }
             }
@@ -87,9 +87,7 @@ namespace Reinforcements.Frame
 
                 if (_connections.ContainsKey(keyPoint))
                 {
-                    List<FrameElementConnection> localList = _connections[keyPoint];
-
-                    list.AddRange(localList);
+                    list.AddRange(_connections[keyPoint]);
                 }
 
             }
@@ -104,18 +102,14 @@ namespace Reinforcements.Frame
 
                 if (_connections.ContainsKey(startPoint))
                 {
-                    List<FrameElementConnection> localList = _connections[startPoint];
-
-                    list.AddRange(localList);
+                    list.AddRange(_connections[startPoint]);
                 }
 
                 Point3d endPoint = Geometry.RoundPoint(beam.PntEnd);
 
                 if (_connections.ContainsKey(endPoint))
                 {
-                    List<FrameElementConnection> localList = _connections[endPoint];
-
-                    list.AddRange(localList);
+                    list.AddRange(_connections[endPoint]);
                 }
 
                 // The points 210 inward from both ends are registered in AddToConnections too.
@@ -143,9 +137,7 @@ namespace Reinforcements.Frame
                 Point3d keyPoint = Geometry.RoundPoint(columnInsert.PntOrigin);
                 if (_connections.ContainsKey(keyPoint))
                 {
-                    List<FrameElementConnection> localList = _connections[keyPoint];
-
-                    list.AddRange(localList);
+                    list.AddRange(_connections[keyPoint]);
                 }
             }
 
@@ -154,16 +146,13 @@ namespace Reinforcements.Frame
 
         private bool HasColumn(List<FrameElementInsert> listOfElements, out ColumnInsert column)
         {
-            bool res = false;
-
             foreach (FrameElementInsert frameElementInsert in listOfElements)
             {
                 if (frameElementInsert is ColumnInsert)
                 {
                     column = (ColumnInsert)frameElementInsert;
-                    res = true;
 
-                    return res;
+                    return true;
 
                 }
 
@@ -171,7 +160,7 @@ namespace Reinforcements.Frame
 
             column = null;
 
-            return res;
+            return false;
         }
 
         public IEnumerator<FrameElementConnection> GetEnumerator()
@@ -199,9 +188,7 @@ namespace Reinforcements.Frame
 
             if (!RoundedConnectionPoints.ContainsKey(roundedConnectionPoint))
             {
-                List<FrameElementInsert> _frameElements = new List<FrameElementInsert>();
-
-                RoundedConnectionPoints.Add(roundedConnectionPoint, _frameElements);
+                RoundedConnectionPoints.Add(roundedConnectionPoint, new List<FrameElementInsert>());
             }
 
             RoundedConnectionPoints[roundedConnectionPoint].Add(frameElement);
@@ -253,7 +240,7 @@ namespace Reinforcements.Frame
 
                     // Connections at a point are ordered by the frame comparer so callers see them
                     // in a fixed order.
-                    connections.Sort((x, y) => FrameElementComparer.FrameElementConnectionCompare(x, y));
+                    connections.Sort(FrameElementComparer.FrameElementConnectionCompare);
 
                     roundedConnections.Add(connectionPoint.Key, connections);
                 }

@@ -359,7 +359,7 @@ namespace Reinforcements.Frame
                 Add(beam);
             }
 
-            foreach (var column in frame.Сolumns)
+            foreach (var column in frame.Columns)
             {
                 if (typesNeedToBeSkipped.Contains(column.First().RfType)) continue;
                 Add(column.First());
@@ -446,7 +446,7 @@ namespace Reinforcements.Frame
                 types.Add(beam.RfType);
             }
 
-            foreach (var column in frame.Сolumns)
+            foreach (var column in frame.Columns)
             {
                 types.Add(column.First().RfType);
             }
