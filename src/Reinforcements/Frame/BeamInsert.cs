@@ -27,8 +27,6 @@ namespace Reinforcements.Frame
 
     public BeamInsert(McObjectId objectId) : base(objectId)
     {
-      McEntity mcEntity = MultiObject.Entity;
-
       _l = Utils.GetPropertyDouble(objectId, "L");
       _l1 = Utils.GetPropertyDouble(objectId, "L1");
       _l2 = Utils.GetPropertyDouble(objectId, "L2");
@@ -202,7 +200,7 @@ namespace Reinforcements.Frame
 
       // расставляем размерные линии
       List<Point3d> points = new List<Point3d>();
-      List<Point3d> points2 = new List<Point3d>();
+      List<Point3d> shelfPoints = new List<Point3d>();
 
       // Dividing by the length requires a non-zero direction vector; unlike the constructor, this
       // method does not check for zero.
@@ -229,13 +227,13 @@ namespace Reinforcements.Frame
 
       // размерная цепь по полкам
       Point3d o = PntOrigin + dir*(h/2.0+30) - dir.GetPerpendicularVector()*(w/2.0);
-      points2.Add(o);
+      shelfPoints.Add(o);
       // Points run from the left shelf end, past Length, to the right shelf end; the dimension
       // chain is given them out of order.
-      points2.Add(o + dir*-LeftShelf);
-      points2.Add(o + dir*(Length + RightShelf));
-      points2.Add(o + dir*(Length));
-      Utils.CreateDimensionChain(points2, -40);
+      shelfPoints.Add(o + dir*-LeftShelf);
+      shelfPoints.Add(o + dir*(Length + RightShelf));
+      shelfPoints.Add(o + dir*(Length));
+      Utils.CreateDimensionChain(shelfPoints, -40);
       
       // This overall dimension spans from the left shelf end to the right shelf end, set further
       // out than both chains.

@@ -137,16 +137,15 @@ namespace Reinforcements.Frame {
         public List<double> ConnectionLevels {
             get {
                 List<double> res = new List<double>();
-                var removeFromConsole = 0.0;
+                var jointOffset = 0.0;
                 if (DbLowerJoint=="520" || DbLowerJoint=="720") {
-                    removeFromConsole = 20;
+                    jointOffset = 20;
                 }
-                foreach (double l in Levels.Values) {
-                    var lvl = (double)l;
+                foreach (double lvl in Levels.Values) {
                     // Example: level 0, YDistanceFromLevel 0, joint 520 and hConsole1 300 give
                     // 320. With hConsole2 400 the next value is 720; with H 3000 and hConsole3 500
                     // the last is 2520.
-                    var connLvl = lvl + YDistanceFromLevel + removeFromConsole;
+                    var connLvl = lvl + YDistanceFromLevel + jointOffset;
                     if (_hConsole1 != 0) {
                         res.Add(connLvl + _hConsole1);
                     }
@@ -237,11 +236,11 @@ namespace Reinforcements.Frame {
             }
 
             var points = new List<Point3d>();
-            double removeFromConsole = 0.0;
+            double jointOffset = 0.0;
             if (_dbLowerJoint == "520" || _dbLowerJoint == "720") {
-                removeFromConsole = 20;
+                jointOffset = 20;
             }
-            Point3d curPoint = this.PntOrigin + new Vector3d(0, removeFromConsole, 0);
+            Point3d curPoint = this.PntOrigin + new Vector3d(0, jointOffset, 0);
             points.Add(curPoint);
             if (_hConsole1 != 0) {
                 // The first console's point is added only when there is a first console. This

@@ -118,7 +118,7 @@ namespace Reinforcements.Frame {
                 return columnNumberCompare;
             }
             var minLevelCompare = leftColumn.MinLevel.CompareTo(rightColumn.MinLevel);
-            var coefVertSorting = fromBottomToTop==true ? 1 : -1;
+            var coefVertSorting = fromBottomToTop ? 1 : -1;
             if (minLevelCompare != 0) {
                 return coefVertSorting * minLevelCompare;
             }
@@ -130,10 +130,10 @@ namespace Reinforcements.Frame {
         /// elements are beams or both are diaphragms; any other pairing ties at 0.
         /// </summary>
         public static int CompareBeamsByPosition(BeamInsert beam1, BeamInsert beam2) {
-            var elementsIsNull = CompareBeamsByTypeRfName(beam1, beam2);
+            var typeNameCompare = CompareBeamsByTypeRfName(beam1, beam2);
             // Two nulls compare equal inside CompareBeamsByTypeRfName and return here too.
-            if (elementsIsNull != 0 || beam1 == null) {
-                return elementsIsNull;
+            if (typeNameCompare != 0 || beam1 == null) {
+                return typeNameCompare;
             }
             if (beam1.IsABeam() && beam2.IsABeam()) {
                 return CompareBeamsByAddParts(beam1, beam2);
@@ -145,10 +145,10 @@ namespace Reinforcements.Frame {
         }
 
         public static int CompareBeamsByTypeRfName(BeamInsert beam1, BeamInsert beam2) {
-            var elementsIsNull = CompareElementsAreNull(beam1, beam2);
+            var nullCompare = CompareElementsAreNull(beam1, beam2);
             // Two nulls compare equal and return here too.
-            if (elementsIsNull != 0 || beam1 == null) {
-                return elementsIsNull;
+            if (nullCompare != 0 || beam1 == null) {
+                return nullCompare;
             }
             var typeCompare = beam1.StrTheType.CompareTo(beam2.StrTheType);
             if (typeCompare != 0) {
@@ -166,10 +166,10 @@ namespace Reinforcements.Frame {
         /// same three for the additional parts. The first difference decides.
         /// </summary>
         public static int CompareBeamsByAddParts(BeamInsert beam1, BeamInsert beam2) {
-            var elementsIsNull = CompareElementsAreNull(beam1, beam2);
+            var nullCompare = CompareElementsAreNull(beam1, beam2);
             // Two nulls compare equal and return here too.
-            if (elementsIsNull != 0 || beam1 == null) {
-                return elementsIsNull;
+            if (nullCompare != 0 || beam1 == null) {
+                return nullCompare;
             }
             if (beam1.NumParts > beam2.NumParts) {
                 return 1;

@@ -51,11 +51,9 @@ namespace Reinforcements.Frame
             get
             {
                 List<double> result = new List<double>();
-                foreach (double dCoord in this.Levels.Values)
+                foreach (double level in this.Levels.Values)
                 {
-                    double intDouble = (double)dCoord;
-                    double connectionLvl = intDouble + this.YDistanceFromLevel;
-                    result.Add(connectionLvl);
+                    result.Add(level + this.YDistanceFromLevel);
                 }
                 return result;
             }
@@ -72,7 +70,7 @@ namespace Reinforcements.Frame
             }
             else
             {
-                throw (new Exception());
+                throw new Exception();
             }
 
             _strTheType = Utils.GetProperty(this.MultiObject.ID, "strTheType");
@@ -214,9 +212,7 @@ namespace Reinforcements.Frame
                 // moved elsewhere, the cache is stale and the shift is wrong.
                 Vector3d vecTransform = value - _pntOrigin;
                 _pntOrigin = value;
-                McDbObject mcEntity = this.MultiObject.Cast<McDbObject>();
-                McEntity mcEnt = mcEntity.Entity;
-                mcEnt.DbEntity.Transform(Matrix3d.Displacement(vecTransform));
+                this.MultiObject.Entity.DbEntity.Transform(Matrix3d.Displacement(vecTransform));
             }
         }
 
@@ -266,13 +262,12 @@ namespace Reinforcements.Frame
         {
             // If the directory is missing the user is asked for a folder; cancelling throws
             // DirectoryNotFoundException.
-            if (!System.IO.Directory.Exists(dir))
+            if (!Directory.Exists(dir))
             {
                 System.Windows.Forms.FolderBrowserDialog outputFolderDialog = new System.Windows.Forms.FolderBrowserDialog();
                 outputFolderDialog.Description = "Выберите папку для сохранения чертежей";
                 outputFolderDialog.RootFolder = Environment.SpecialFolder.Desktop;
-                System.Windows.Forms.DialogResult dialrst = outputFolderDialog.ShowDialog();
-                if (dialrst != System.Windows.Forms.DialogResult.OK)
+                if (outputFolderDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
                     throw new DirectoryNotFoundException();
                 }
@@ -284,25 +279,23 @@ namespace Reinforcements.Frame
 
             name = ReplaceInvalidFileNameChars(name);
 
-            string file = System.IO.Path.Combine(dir, name);
-            System.IO.File.Copy(template, file, true);
+            string file = Path.Combine(dir, name);
+            File.Copy(template, file, true);
 
             PlatformOperations.OpenDocument(file);
             // Assumes the document just opened becomes the active one.
-            McDocument copiedFile = Multicad.DatabaseServices.McDocumentsManager.GetActiveDoc();
-
-            return copiedFile;
+            return McDocumentsManager.GetActiveDoc();
         }
 
         private static string ReplaceInvalidFileNameChars(string fileName)
         {
             string strRes = fileName;
-            char[] invalidCharacters = System.IO.Path.GetInvalidFileNameChars();
+            char[] invalidCharacters = Path.GetInvalidFileNameChars();
             foreach(char invalidChar in invalidCharacters)
             {
                 // Each character not allowed in a file name becomes a space, so the name keeps its
                 // length.
-                strRes = strRes.Replace(invalidChar.ToString(), Char.ToString(' '));
+                strRes = strRes.Replace(invalidChar.ToString(), " ");
             }            
             return strRes;
         }
@@ -333,7 +326,6 @@ namespace Reinforcements.Frame
                 default:
                     break;
             }
-            return;
         }
 
         public string GetTemplate()
@@ -353,7 +345,7 @@ namespace Reinforcements.Frame
             }
             if (!File.Exists(templatePath))
             {
-                throw (new Exception("Не найден шаблон для " + RfType));
+                throw new Exception("Не найден шаблон для " + RfType);
             }
             return templatePath;
         }
@@ -419,10 +411,10 @@ namespace Reinforcements.Frame
                 var lvl = strLevel.Trim();
                 if (!result.ContainsKey(lvl))
                 {
-                    double intDouble = 0;
-                    if (Utils.TryParse(lvl, out intDouble))
+                    double levelInMetres = 0;
+                    if (Utils.TryParse(lvl, out levelInMetres))
                     {
-                        result.Add(lvl, 1000 * intDouble);
+                        result.Add(lvl, 1000 * levelInMetres);
                     }
                 }
             }

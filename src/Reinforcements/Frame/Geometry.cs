@@ -116,9 +116,9 @@ namespace Reinforcements.Frame
 
             // |a×b|/(|a||b|) is the sine of the angle. Below 0.1 means within about 5.7° of
             // parallel or antiparallel.
-            double cos = vecMultiply.Length / (vec1.Length * vec2.Length);
+            double sin = vecMultiply.Length / (vec1.Length * vec2.Length);
 
-            return cos < Geometry.tolerance;
+            return sin < Geometry.tolerance;
         }
 
         /// <summary>
@@ -145,9 +145,8 @@ namespace Reinforcements.Frame
         /// <returns></returns>
         public static bool IsRoughlyPointOnSegment(Point3d pnt, LinearAxis axis)
         {
-            Point3d endPoint = axis.EndPoint;
             Vector3d AB = new Vector3d(
-                endPoint.X - axis.StartPoint.X,
+                axis.EndPoint.X - axis.StartPoint.X,
                 axis.EndPoint.Y - axis.StartPoint.Y,
                 axis.EndPoint.Z - axis.StartPoint.Z);
 
@@ -160,16 +159,16 @@ namespace Reinforcements.Frame
             double dist = AB.CrossProduct(AC).Length;
             dist = dist / AB.Length;
 
-            bool overDist = dist < Geometry.tolerance;
+            bool isNearLine = dist < Geometry.tolerance;
 
             // Projection parameter along AB: 0 at the start, 1 at the end, with 0.1 of slack on
             // each side.
-            double ph = (AC.DotProduct(AB)) / AB.LengthSqrd;
+            double projection = AC.DotProduct(AB) / AB.LengthSqrd;
 
-            bool overPoint = ph >= (0 - Geometry.tolerance) && ph <= (1 + Geometry.tolerance);
+            bool isWithinEnds = projection >= (0 - Geometry.tolerance) && projection <= (1 + Geometry.tolerance);
 
-            if (overDist)
-                return overPoint;
+            if (isNearLine)
+                return isWithinEnds;
 
             return false;
         }
@@ -182,12 +181,6 @@ namespace Reinforcements.Frame
         /// <param name="pntIntersection">Точка пересечения, если не найдено, то (0, 0, 0).</param>
         public static bool IsRoughlyAxisIntersection(LinearAxis axis1, LinearAxis axis2, out Point3d pntIntersection)
         {
-            Point3d pnt1_1 = axis1.StartPoint;
-            Point3d pnt1_2 = axis1.EndPoint;
-
-            Point3d pnt2_1 = axis2.StartPoint;
-            Point3d pnt2_2 = axis2.EndPoint;
-
             pntIntersection = new Point3d();
 
             //		 r1----------r2
@@ -197,15 +190,15 @@ namespace Reinforcements.Frame
             //  /
             //r2'--------------r2''
 
-            Point3d r1 = pnt1_1;
-            Point3d r2 = pnt1_2;
+            Point3d r1 = axis1.StartPoint;
+            Point3d r2 = axis1.EndPoint;
 
-            Point3d r1modificated = pnt2_1;
-            Point3d r2modificated = pnt2_2;
+            Point3d r1Prime = axis2.StartPoint;
+            Point3d r2Prime = axis2.EndPoint;
 
             // The closest point on the line of axis1 to the line of axis2 is r1 + mua·d3.
-            Vector3d d1 = r1 - r1modificated;
-            Vector3d d2 = r2modificated - r1modificated;
+            Vector3d d1 = r1 - r1Prime;
+            Vector3d d2 = r2Prime - r1Prime;
             // Squared lengths are compared with 0.1, so segments shorter than about 0.316 are
             // rejected.
             if (d2.LengthSqrd < Geometry.tolerance)	// sub-epsilon segment
@@ -251,11 +244,11 @@ namespace Reinforcements.Frame
 
             // Skew lines also give a closest point, so the point must lie near both segments to
             // count as an intersection.
-            bool isOverPoint1OnMe = IsRoughlyPointOnSegment(pntIntersection, axis1);
-            bool isOverPoint2OnMe = IsRoughlyPointOnSegment(pntIntersection, axis2);
+            bool isOnAxis1 = IsRoughlyPointOnSegment(pntIntersection, axis1);
+            bool isOnAxis2 = IsRoughlyPointOnSegment(pntIntersection, axis2);
 
-            if (isOverPoint1OnMe)
-                return isOverPoint2OnMe;
+            if (isOnAxis1)
+                return isOnAxis2;
 
             return false;
         }

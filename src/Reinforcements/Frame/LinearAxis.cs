@@ -17,8 +17,7 @@ namespace Reinforcements.Frame {
         bool _reversed;
 
         public LinearAxis(McAxisEntity multicadAxis) {
-            McBasicAxis.McAxisSpecificLinear multiAxis = (McBasicAxis.McAxisSpecificLinear)multicadAxis.Axis;
-            _multiAxis = multiAxis;
+            _multiAxis = (McBasicAxis.McAxisSpecificLinear)multicadAxis.Axis;
             Entity = multicadAxis;
             // Name is the first marker; the constructor needs at least one marker.
             Name = _multiAxis.Markers.First.Value;

@@ -103,22 +103,20 @@ namespace Reinforcements.Frame
                     if (connection.ChildElement.IsABeam())
                     {
                         BeamInsert beam = (BeamInsert)connection.ChildElement;
-                        // Only the console on the side facing the beam is tested: Direct uses the
-                        // right console, ContrDirectional uses the left.
+                        // Only the console on the side facing the beam is tested: CoDirectional uses
+                        // the right console, ContrDirectional uses the left.
                         if ((connection.Direction == FrameElementConnection.RelativeDirection.CoDirectional && console.RightConsole) ||
                             (connection.Direction == FrameElementConnection.RelativeDirection.ContrDirectional && console.LeftConsole))
                         {
                             foreach (double consoleLevel in console.ConnectionLevels)
                             {
 
-                                double cnslLevel = (double)consoleLevel;
                                 foreach (double beamLevel in beam.ConnectionLevels)
                                 {
-                                    double bmLevel = (double)beamLevel;
                                     // Levels closer than 50 count as the same level; then the
                                     // console carries the beam with no extra parts and an empty
                                     // list is returned.
-                                    if (Math.Abs(cnslLevel - bmLevel) < 50) // консоль на "своем" уровне и выводится без дополнительных закладных деталей
+                                    if (Math.Abs(consoleLevel - beamLevel) < FrameElementConnection.MaxAllowedDifferenceInLevels) // консоль на "своем" уровне и выводится без дополнительных закладных деталей
                                     {
                                         return new List<FrameElementConnection.AdditionalPartsParams>();
                                     }
@@ -127,7 +125,7 @@ namespace Reinforcements.Frame
                         }
                         // Reached when no console level matches a beam level, or when the facing
                         // side has no console.
-                        List<FrameElementConnection.AdditionalPartsParams> tempOutput = new List<FrameElementConnection.AdditionalPartsParams>();
+                        List<FrameElementConnection.AdditionalPartsParams> consoleBeamParams = new List<FrameElementConnection.AdditionalPartsParams>();
                         // Корректировка высотного положения детали - для опирания консоли на ригель с большим сечением.
                         foreach( FrameElementConnection.AdditionalPartsParams param in paramDict[connectionKey])
                         {
@@ -139,10 +137,10 @@ namespace Reinforcements.Frame
                                 // 560. Parts not aligned to the top keep their XML distance.
                                 consoleBeamParam.DistanceFromOrigin = beam.H - distFromTop;
                             }
-                            tempOutput.Add(consoleBeamParam);                            
+                            consoleBeamParams.Add(consoleBeamParam);                            
                         }
                         
-                        return tempOutput;
+                        return consoleBeamParams;
                     }
                 }
                 // The shared list itself is returned here, not a copy, so callers that change it

@@ -9,7 +9,7 @@ namespace Reinforcements.Frame {
         /// <summary>
         /// Rotates the entity in place about rotationCenter in the plane given by vecNormal.
         /// </summary>
-        public static void PlanarRotate(McObjectId mcID, double angleRadians, Multicad.Geometry.Point3d rotationCenter, Vector3d vecNormal) {
+        public static void PlanarRotate(McObjectId mcID, double angleRadians, Point3d rotationCenter, Vector3d vecNormal) {
             // Вращаем примитив вокруг точки
             var dbEntity = mcID.GetObject() as McDbEntity;
             dbEntity.Transform(Matrix3d.Rotation(angleRadians, vecNormal, rotationCenter));
@@ -48,7 +48,7 @@ namespace Reinforcements.Frame {
             // Every source object is shifted right by the target's largest X, so the pasted
             // content lands beside the existing content rather than on top of it. For example, a
             // target reaching X=5000 puts a source object at X=0 at X=5000.
-            var isomerticationMatrix = Matrix3d.Displacement(new Vector3d(baseShiftX, 0, 0));
+            var shiftMatrix = Matrix3d.Displacement(new Vector3d(baseShiftX, 0, 0));
 
             var sourceObjectsFilter = new ObjectFilter();
             sourceObjectsFilter.AddDoc(sourceDoc);
@@ -58,7 +58,7 @@ namespace Reinforcements.Frame {
                 var item = objId.GetObject().Cast<McDbObject>();
                 // This moves the objects inside the source document itself; they are moved back
                 // after the copy.
-                item.Entity.DbEntity.Transform(isomerticationMatrix);
+                item.Entity.DbEntity.Transform(shiftMatrix);
                 item.Entity.DbEntity.Update();
             }
             sourceDoc.CopyObjects(sourceObjects, targetDoc);
@@ -104,8 +104,8 @@ namespace Reinforcements.Frame {
             filter.AddDoc(document);
             var allModelObjects = McObjectManager.SelectObjects(filter);
             foreach (var item in allModelObjects) {
-                var objem = item.GetObject().Cast<McDbObject>();
-                var objectXmax = objem.Entity.DbEntity.BoundingBox.GetMaximumPoint().X;
+                var dbObject = item.GetObject().Cast<McDbObject>();
+                var objectXmax = dbObject.Entity.DbEntity.BoundingBox.GetMaximumPoint().X;
                 // Boxes that are infinite or NaN are skipped, so unbounded objects do not push the
                 // shift to infinity.
                 if (!Double.IsInfinity(objectXmax) && !Double.IsNaN(objectXmax) && objectXmax>xmax) {

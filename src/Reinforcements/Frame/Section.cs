@@ -132,7 +132,7 @@ namespace Reinforcements.Frame
             // Height of the section title above the insertion point; at least 400, raised to the
             // highest crossing axis top.
             double positionNoteLevel = 400;
-            HashSet<string> crossingAxis = new HashSet<string>();
+            HashSet<string> drawnCrossingAxes = new HashSet<string>();
             Dictionary<double, string> levelsToOutput = new Dictionary<double, string>();
             Dictionary<Point3d, string> lowerJoints = new Dictionary<Point3d, string>();
             HashSet<double> heightNoteLevelsColumn = new HashSet<double>();
@@ -143,7 +143,7 @@ namespace Reinforcements.Frame
                 foreach (RelativeAxisIntersection intersection in axis.CrossingAxes)
                 {
                     // Axes crossing several section axes are drawn only once, matched by name.
-                    if (!crossingAxis.Contains(intersection.Axis.Name))
+                    if (!drawnCrossingAxes.Contains(intersection.Axis.Name))
                     {
                         McObjectId axisId = PlatformOperations.Copy(intersection.Axis.Entity.ID);
                         McAxisEntity sectionCrossingAxis = (McAxisEntity)axisId.GetObject();
@@ -157,8 +157,8 @@ namespace Reinforcements.Frame
                             axisLength = this.MinLevel + 200;
                         }
                         crossingLinearAxis.StartPoint = new Point3d(pntForSection.X + intersection.DistanceFromOrigin, pntForSection.Y + axisLength, pntForSection.Z);
-                        ((McEntity)sectionCrossingAxis).DbEntity.Update();
-                        crossingAxis.Add(intersection.Axis.Name);
+                        sectionCrossingAxis.DbEntity.Update();
+                        drawnCrossingAxes.Add(intersection.Axis.Name);
                         if (axisLength > positionNoteLevel)
                         {
                             positionNoteLevel = axisLength;
@@ -212,19 +212,19 @@ namespace Reinforcements.Frame
                                 if (objectOnAxis.FrameElement is ColumnInsert)
                                 {
                                     ColumnInsert column = new ColumnInsert(objId);
-                                    Utils.CreatePositionNote(column.RfPosition, newPnt.Add(new Vector3d(0, column.H / 2, 0)), 10, -10);
+                                    Utils.CreatePositionNote(column.RfPosition, newPnt.Add(new Vector3d(0, column.H / 2, 0)), Utils.DefaultPositionNoteRightOffset, -Utils.DefaultPositionNoteTopOffset);
                                     ColumnInsert columnOnSection = (ColumnInsert)objectOnAxis.FrameElement;
-                                    double textHeight = 0;
+                                    double jointOffset = 0;
                                     // Joints "520" and "720" raise the column marks by 20 units.
                                     if (columnOnSection.DbLowerJoint == "520" || columnOnSection.DbLowerJoint == "720")
                                     {
-                                        textHeight = 20;
+                                        jointOffset = 20;
                                     }
-                                    heightNoteLevelsColumn.Add(newPnt.Y + textHeight);
-                                    heightNoteLevelsPart.Add(newPnt.Y + textHeight);
+                                    heightNoteLevelsColumn.Add(newPnt.Y + jointOffset);
+                                    heightNoteLevelsPart.Add(newPnt.Y + jointOffset);
 
-                                    heightNoteLevelsColumn.Add(newPnt.Y + textHeight + columnOnSection.H);
-                                    heightNoteLevelsPart.Add(newPnt.Y + textHeight + columnOnSection.H);
+                                    heightNoteLevelsColumn.Add(newPnt.Y + jointOffset + columnOnSection.H);
+                                    heightNoteLevelsPart.Add(newPnt.Y + jointOffset + columnOnSection.H);
 
                                     // Only the first column lower joint at each insertion point is
                                     // kept.
@@ -242,7 +242,7 @@ namespace Reinforcements.Frame
                                             // column base, then one every HConsole2 for each
                                             // floor. Example: base 0, HConsole1 3000, HConsole2
                                             // 3300, two floors give 3000 and 6300.
-                                            double levelValue = (newPnt.Y + textHeight + columnOnSection.HConsole1 + columnOnSection.HConsole2 * i);
+                                            double levelValue = (newPnt.Y + jointOffset + columnOnSection.HConsole1 + columnOnSection.HConsole2 * i);
                                             if (!levelsToOutput.ContainsKey(levelValue))
                                             {
                                                 levelsToOutput.Add(levelValue, "в. к.");
@@ -283,11 +283,11 @@ namespace Reinforcements.Frame
             }
 
             //Отображение отметок уровней//
-            Point3d titleIndent = new Point3d((pnt1.X + pnt2.X) / 2, 3000 + pnt1.Y + positionNoteLevel, pnt1.Z);
-            Utils.CreateSectionMark(this.Name, titleIndent, true);
+            Point3d titlePoint = new Point3d((pnt1.X + pnt2.X) / 2, 3000 + pnt1.Y + positionNoteLevel, pnt1.Z);
+            Utils.CreateSectionMark(this.Name, titlePoint, true);
 
-            Point3d indentForYellowNote = new Point3d(pnt1.X, -6000 + pnt1.Y, pnt1.Z);
-            Utils.CreateSectionMark("Все необозначенные стыки принимать Ст. 1, 4.50", indentForYellowNote, false);
+            Point3d jointsNotePoint = new Point3d(pnt1.X, -6000 + pnt1.Y, pnt1.Z);
+            Utils.CreateSectionMark("Все необозначенные стыки принимать Ст. 1, 4.50", jointsNotePoint, false);
 
             foreach (double key in levelsToOutput.Keys)
             {
@@ -317,9 +317,9 @@ namespace Reinforcements.Frame
                 Utils.CreateLevelMark((minHeightNoteLevel - pnt2.Y), "низ кол.", heightLevelPoint, 4);
 
                 // The foundation top mark is drawn 600 units above the lowest column base.
-                double robustnessMineCoal = 600;
-                Point3d robustnessLevelPoint = pnt2.Add(new Vector3d(0, (robustnessMineCoal + minHeightNoteLevel - pnt2.Y), 0));
-                Utils.CreateLevelMark(robustnessMineCoal + (minHeightNoteLevel - pnt2.Y), "Верх фунд.", robustnessLevelPoint, 1);
+                double foundationTopOffset = 600;
+                Point3d foundationTopPoint = pnt2.Add(new Vector3d(0, (foundationTopOffset + minHeightNoteLevel - pnt2.Y), 0));
+                Utils.CreateLevelMark(foundationTopOffset + (minHeightNoteLevel - pnt2.Y), "Верх фунд.", foundationTopPoint, 1);
             }
             if (maxHeightNoteLevel != double.MinValue)
             {
@@ -327,20 +327,20 @@ namespace Reinforcements.Frame
                 Utils.CreateLevelMark((maxHeightNoteLevel - pnt2.Y), "верх кол.", heightLevelPoint, 1);
             }
             //Вывод заметок к стыкам//
-            bool yetDrawn = false;
+            bool dashNoteDrawn = false;
             foreach (Point3d key in lowerJoints.Keys)
             {
                 string lowerJoint = lowerJoints[key];
                 // Joints marked "-" get a single note for the whole section.
                 if (lowerJoint == "-")
                 {
-                    if (yetDrawn)
+                    if (dashNoteDrawn)
                     {
                         continue;
                     }
                     else
                     {
-                        yetDrawn = true;
+                        dashNoteDrawn = true;
                     }
                 }
                 // Joint "520" gets no note.
@@ -382,7 +382,7 @@ namespace Reinforcements.Frame
             {
                 points.Add(new Point3d(pnt2.X + 4000, level, pnt2.Z));
             }
-            Utils.CreateDimensionChain(points, -20);
+            Utils.CreateDimensionChain(points, -Utils.DefaultDimensionLineShift);
 
             //Цепочка размеров высоты балок
             List<Point3d> beamPoints = new List<Point3d>();
@@ -390,7 +390,7 @@ namespace Reinforcements.Frame
             {
                 beamPoints.Add(new Point3d(pnt1.X - 4000, level, pnt1.Z));
             }
-            Utils.CreateDimensionChain(beamPoints, 20);
+            Utils.CreateDimensionChain(beamPoints, Utils.DefaultDimensionLineShift);
 
             PlatformOperations.WriteLine(PlatformOperations.DebugMessageWriteMedia.Debug, "Время создания разреза {0}: {1}",
                 this.Name, stopwatch.ElapsedMilliseconds);

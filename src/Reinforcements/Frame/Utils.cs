@@ -34,8 +34,7 @@ namespace Reinforcements.Frame
 		/// <returns></returns>
 		public static string GetFilePath(string fileName)
 		{
-			string path = McContext.GetDataPath(McContext.DataPathType.APP) + "\\Frame\\" + fileName;
-			return path;
+			return McContext.GetDataPath(McContext.DataPathType.APP) + "\\Frame\\" + fileName;
 		}
         /// <summary>
 		/// Выводит в окно отладочных сообщений перечень свойств McPropertySource-объекта
@@ -206,10 +205,9 @@ namespace Reinforcements.Frame
 		{
 			// Создание объекта полкой позицией
 			//------------------------------------------------------------
-			McNotePosition note = new McNotePosition();
-			McObject notePostorage = McObjectManager.Create(McNotePosition.TypeID);
+			McObject noteStorage = McObjectManager.Create(McNotePosition.TypeID);
 			double cur_scale = McObjectManager.CurrentStyle.Scale;
-			note = (McNotePosition)notePostorage;
+			McNotePosition note = (McNotePosition)noteStorage;
 			//------------------------------------------------------------
 
 			note.FirstLine = firstString;
@@ -226,7 +224,7 @@ namespace Reinforcements.Frame
 
 			// Отрисовка созданного объекта
 			//------------------------------------------------------------
-			McObjectManager.Add2Document(notePostorage.Cast<McDbObject>());
+			McObjectManager.Add2Document(noteStorage.Cast<McDbObject>());
 			// Update is called after adding to the document, so the note is drawn with its final
 			// geometry.
 			note.DbEntity.Update();
@@ -236,9 +234,8 @@ namespace Reinforcements.Frame
 		{
 			// Создание гребенки позиции
 			//------------------------------------------------------------
-			McNoteComb note = new McNoteComb();
-			McObject notePostorage = McObjectManager.Create(McNoteComb.TypeID);
-			note = (McNoteComb)notePostorage;
+			McObject noteStorage = McObjectManager.Create(McNoteComb.TypeID);
+			McNoteComb note = (McNoteComb)noteStorage;
 			//------------------------------------------------------------
 
 			note.Arrow = Arrows.AD_NONE;
@@ -269,7 +266,7 @@ namespace Reinforcements.Frame
 
 			// Отрисовка созданного объекта
 			//------------------------------------------------------------
-			McObjectManager.Add2Document(notePostorage.Cast<McDbObject>());
+			McObjectManager.Add2Document(noteStorage.Cast<McDbObject>());
 			note.DbEntity.Update();
 			//------------------------------------------------------------
 		}
@@ -339,12 +336,12 @@ namespace Reinforcements.Frame
 		/// <returns></returns>
 		public static McTable TableFromBase(long uid)
 		{
-			McTable _table = new McTable();
+			McTable table = new McTable();
 			// Returns null when the template is missing, after printing a message to the command
 			// line. Callers must check for null.
-			if (_table.LoadFromBase(uid))
+			if (table.LoadFromBase(uid))
 			{
-				return _table;
+				return table;
 			}
 			else
 			{
@@ -463,9 +460,9 @@ namespace Reinforcements.Frame
 		/// <param name="center">центр узла</param>
 		public static void CreateNodeNote(string node, string note, Point3d center)
 		{
-			McObject notePostorage = McObjectManager.Create(McNoteKnot.TypeID);
+			McObject noteStorage = McObjectManager.Create(McNoteKnot.TypeID);
 			double cur_scale = McObjectManager.CurrentStyle.Scale;
-			McNoteKnot knotNote = (McNoteKnot)notePostorage;
+			McNoteKnot knotNote = (McNoteKnot)noteStorage;
 			knotNote.Knot = node;
 			knotNote.Note = note;
 			knotNote.Circle = false;
@@ -475,7 +472,7 @@ namespace Reinforcements.Frame
 			knotNote.Center = center;
 			//Полка высовываеться из узла на +5 мм по X и +5 мм по Y.
 			knotNote.Rack = new Point3d(center.X + 5 * cur_scale, center.Y + 5 * cur_scale, 0);
-			McObjectManager.Add2Document(notePostorage.Cast<McDbObject>());
+			McObjectManager.Add2Document(noteStorage.Cast<McDbObject>());
 
 			knotNote.DbEntity.Update();
 		}
@@ -530,8 +527,8 @@ namespace Reinforcements.Frame
 		/// <returns></returns>
 		public static Point3d GetPoint(string prompt)
 		{
-			InputJig JigPoint = new InputJig();
-			InputResult res = JigPoint.GetPoint(prompt);
+			InputJig jig = new InputJig();
+			InputResult res = jig.GetPoint(prompt);
 
 			// Any result other than OK, including a user cancel, throws instead of returning a
 			// point.
@@ -540,9 +537,7 @@ namespace Reinforcements.Frame
 				throw new System.Exception("Точка не выбрана");
 			}
 
-			Point3d outPoint = res.Point;
-
-			return outPoint;
+			return res.Point;
 		}
 
 
