@@ -1153,7 +1153,6 @@ namespace ReinforcementsNet
                 int iRow = e.RowIndex;
                 if (iCol == -1 || iRow == -1) return;
 
-                DataGridViewColumn col = this.dataGridView.Columns[iCol];
                 DataGridViewRow row = this.dataGridView.Rows[iRow];
                 DataGridViewCell cell = row.Cells[iCol];
                 string colName = this.dataGridView.Columns[iCol].Name;
@@ -1863,9 +1862,9 @@ namespace ReinforcementsNet
                 m_bCellValueChangedInCode = false;
 
                 // запишем длину траектории и подгоним под неё распределение
-                if (textBoxTotalLength.Enabled == true)
+                if (textBoxTotalLength.Enabled)
                 {
-                    textBoxTotalLength.Text = dblTotalLength.ToString(McContext.GetCulture()); ;
+                    textBoxTotalLength.Text = dblTotalLength.ToString(McContext.GetCulture());
                     FitDistributionToTotalLength();
                 }
 
@@ -1903,7 +1902,7 @@ namespace ReinforcementsNet
         /// </summary>
         private void headerAmount_ButtonClicked(object sender, EventArgs e)
         {
-            if (this.columnAmount.ReadOnly == false)
+            if (!this.columnAmount.ReadOnly)
             {
                 // блокировка таблицы по количеству началок
                 this.columnAmount.ReadOnly = true;
@@ -1929,7 +1928,7 @@ namespace ReinforcementsNet
 
         private void headerInterval_ButtonClicked(object sender, EventArgs e)
         {
-            if (this.columnInterval.ReadOnly == false)
+            if (!this.columnInterval.ReadOnly)
             {
                 // разблокировка таблицы по количеству началок
                 this.columnAmount.ReadOnly = false;
@@ -1955,7 +1954,7 @@ namespace ReinforcementsNet
 
         private void headerSumm_ButtonClicked(object sender, EventArgs e)
         {
-            if (this.columnSumm.ReadOnly == false)
+            if (!this.columnSumm.ReadOnly)
             {
                 // разблокировка таблицы по количеству началок
                 this.columnAmount.ReadOnly = false;
@@ -2301,7 +2300,7 @@ namespace ReinforcementsNet
             try
             {
                 // A new distribution asks for its path once before OK is accepted.
-                if (m_bNeedSpecifyTrajectory == true)
+                if (m_bNeedSpecifyTrajectory)
                 {
                     // для корректности задания траектории связей скроем диалоговое окно
                     this.Hide();

@@ -6,10 +6,7 @@ using System.Windows.Forms;
 
 using Multicad;
 using Multicad.Reinforcements;
-using Multicad.Reinforcements.DrawingCore;
-using Multicad.Reinforcements.HostExtention;
 using static Multicad.Reinforcements.Item;
-using Multicad.Reinforcements.UI;
 using Multicad.Reinforcements.UI.SpecificationSettings;
 using ReinforcementsNet.Properties;
 

@@ -9,7 +9,6 @@ using Multicad.Geometry;
 using Multicad.DatabaseServices;
 using System.Drawing;
 using System.ComponentModel;
-using Multicad.Geometry.Extensions;
 using System.Windows.Forms;
 
 using Mapinet.GUI.Controls;        // Классы и методы для работы с мапинет

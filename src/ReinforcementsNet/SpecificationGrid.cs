@@ -9,8 +9,6 @@ using Multicad.DatabaseServices;
 using Multicad.Geometry;
 using Multicad.Runtime;
 using Multicad.Symbols;
-using Multicad.DatabaseServices.StandardObjects;
-using Multicad.Symbols.StandardObjects;
 
 using Reinf = Multicad.Reinforcements;
 using Item = Multicad.Reinforcements.Item;

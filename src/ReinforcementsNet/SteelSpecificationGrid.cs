@@ -89,7 +89,7 @@ namespace ReinforcementsNet
 
 					SubTypeCellData subTypeData = new SubTypeCellData();
 					subTypeData.SteelTypeInfo = type;
-					subTypeData.CellValueChanged += new CellData.CellValueChangedEventHandler( SubTypeCell_CellValueChanged ); ;
+					subTypeData.CellValueChanged += new CellData.CellValueChangedEventHandler( SubTypeCell_CellValueChanged );
 					setCellData( iRow, SubTypeColumn.Index, subTypeData );
 
 					setDataSource( iRow, ParentTypeColumn.Index, item_data );
@@ -100,7 +100,7 @@ namespace ReinforcementsNet
 
 					ParentSubTypeCellData parentSubTypeData = new ParentSubTypeCellData();
 					parentSubTypeData.SteelTypeInfo = type;
-					parentSubTypeData.CellValueChanged += new CellData.CellValueChangedEventHandler( ParentSubTypeCell_CellValueChanged ); ;
+					parentSubTypeData.CellValueChanged += new CellData.CellValueChangedEventHandler( ParentSubTypeCell_CellValueChanged );
 					setCellData( iRow, ParentSubTypeColumn.Index, parentSubTypeData );
 
 					// Values are set only after every cell tag is attached. This appears to be so
@@ -203,7 +203,7 @@ namespace ReinforcementsNet
 
 			ParentSubTypeCellData parentSubTypeData = new ParentSubTypeCellData();
 			parentSubTypeData.SteelTypeInfo = newSteelType;
-			parentSubTypeData.CellValueChanged += new CellData.CellValueChangedEventHandler( ParentSubTypeCell_CellValueChanged ); ;
+			parentSubTypeData.CellValueChanged += new CellData.CellValueChangedEventHandler( ParentSubTypeCell_CellValueChanged );
 			setCellData( iNewRow, ParentSubTypeColumn.Index, parentSubTypeData );
 
 			if ( typeCellData is SectionCellData )
