@@ -40,8 +40,8 @@ namespace Reinforcements.Frame
 
                         // Beyond both ends each beam is also registered 210 units inward along its
                         // axis, so elements placed at those points connect to it.
-                        AddToRoundedConnectionPoints(beam.PntOrigin + beam.VecDirection * 210 / beam.VecDirection.Length, beam);
-                        AddToRoundedConnectionPoints(beam.PntEnd - beam.VecDirection * 210 / beam.VecDirection.Length, beam);
+                        foreach (Point3d inwardPoint in InwardPoints(beam))
+                            AddToRoundedConnectionPoints(inwardPoint, beam);
                     }
 
                 }
@@ -113,7 +113,7 @@ namespace Reinforcements.Frame
                 }
 
                 // The points 210 inward from both ends are registered in AddToConnections too.
-                foreach (Point3d inwardPoint in new[] { beam.PntOrigin + beam.VecDirection * 210 / beam.VecDirection.Length, beam.PntEnd - beam.VecDirection * 210 / beam.VecDirection.Length })
+                foreach (Point3d inwardPoint in InwardPoints(beam))
                 {
                     Point3d keyPoint = Geometry.RoundPoint(inwardPoint);
                     if (_connections.ContainsKey(keyPoint))
@@ -182,6 +182,14 @@ namespace Reinforcements.Frame
         }
 
         #region Private Methods
+        /// <summary>
+        /// The two points 210 units inward from the beam's ends along its axis.
+        /// </summary>
+        private static Point3d[] InwardPoints(BeamInsert beam)
+        {
+            return new[] { beam.PntOrigin + beam.VecDirection * 210 / beam.VecDirection.Length, beam.PntEnd - beam.VecDirection * 210 / beam.VecDirection.Length };
+        }
+
         private void AddToRoundedConnectionPoints(Point3d point, FrameElementInsert frameElement)
         {
             Point3d roundedConnectionPoint = Geometry.RoundPoint(point);
