@@ -660,8 +660,8 @@ namespace ReinforcementsNet
 
 			List<string> elementTypes = getDataSource( cell.RowIndex, cell.ColumnIndex ) as List<string>;
 			// This works the same way as the subtype check, using the list loaded by the parent
-			// type cell.
-			if ( elementTypes.Contains( sValue ) )
+			// type cell; a parent type without subtypes has no list.
+			if ( elementTypes != null && elementTypes.Contains( sValue ) )
 			{
 				tag.SteelTypeInfo.ParentSubType = sValue;
 				tag.SteelTypeInfo.HasParentSubType = true;
