@@ -79,6 +79,8 @@ public class DistributionDlgTests : IDisposable
     [Fact]
     public void PickingAPieceAddsARangeWithItsFirstViewAndARefusedPieceIsCleared()
     {
+        // A type whose icon was cleared in the settings leaves the row header as it was.
+        Manager.GetProject(false).Settings.GetItemClass(Piece("3").Type).Icon = -1;
         Show(() =>
         {
             Edit(5, "columnMark", Piece("3").ID);

@@ -1187,7 +1187,9 @@ namespace ReinforcementsNet
                         }
 
                         int image = GetItemImage(piece);
-                        (row.HeaderCell as DataGridViewRowHeaderWithButtonCell).ButtonImage = new Bitmap(McContext.CommonImageList.Images[image]);
+                        // A type without an icon (-1) keeps the header's image.
+                        if (image >= 0 && image < McContext.CommonImageList.Images.Count)
+                            (row.HeaderCell as DataGridViewRowHeaderWithButtonCell).ButtonImage = new Bitmap(McContext.CommonImageList.Images[image]);
                         row.Cells[this.columnView.Name].ReadOnly = false;
                         row.Cells[this.columnLength.Name].ReadOnly = false;
                         // Row cells follow the column lock state so the locked quantity stays
